@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using SyriRel;
+
+namespace FennoTro
+{
+  public class ImageCompressor
+  {
+
+    protected static int maxImageSize = 400;
+
+
+    private static ImageCodecInfo getEncoderInfo(string mimeType)
+    {
+      ImageCodecInfo[] encoders=ImageCodecInfo.GetImageEncoders();
+      for(int i=0;i<encoders.Length;i++)
+      {
+        if(encoders[i].MimeType == mimeType) 
+          return encoders[i];
+      }
+      return null;
+    }
+
+
+    /**
+     * Resizes an image to have a w or h that is <=400 
+     */
+    protected static Image resizeImage(Image image)
+    {
+      int maxImageSize = Config.get("Image", "maxSize", ImageCompressor.maxImageSize);
+
+      if (image.Width < maxImageSize && image.Height < maxImageSize)
+        return image;
+
+      Debug.writeLine("MaxSize of Compressed Image (w or h): " + maxImageSize, ErrorLevel.DEBUG);
+
+      //Resize
+      double scalingFactor;
+      if (image.Width > image.Height)
+        scalingFactor = (double)image.Width / (double)maxImageSize;
+      else
+        scalingFactor = (double)image.Height / (double)maxImageSize;
+
+      //Compressed Size
+      Size cSize = new Size((int)(image.Width / scalingFactor), (int)(image.Height / scalingFactor));
+
+      Debug.writeLine("Compressed Image Dimentions: " + cSize.Width + " x " + cSize.Height, ErrorLevel.DEBUG);
+
+      //Resize
+      Image iResized = new Bitmap(image, cSize);
+      
+      return iResized;
+
+    }
+
+    public static string compressImageToString(string filename)
+    {
+      FileInfo fi = new FileInfo(filename);
+      return compressImageToString(fi);
+    }
+
+    public static string compressImageToString(FileInfo fileInfo)
+    {
+
+      Image i = compressImageToImage(fileInfo);
+      string b64EncodedImage = stringEncodeImage(i);
+      return b64EncodedImage;
+    }
+    
+    /**
+     * Loads the file and resizes the image
+     */
+    protected static Image performCompress(FileInfo fileInfo)
+    {
+      
+      Image image = Image.FromFile(fileInfo.FullName);
+
+      Debug.writeLine("Start Compress Image: " + fileInfo.FullName, ErrorLevel.DEBUG);
+
+      Debug.writeLine("Uncompressed Image Dimentions: " + image.Width + " x " + image.Height, ErrorLevel.DEBUG);
+
+      Debug.writeLine("Umcompressed Image File Size: " + fileInfo.Length/1024 + "KByte", ErrorLevel.DEBUG);
+      
+      Image iResized = resizeImage(image);
+      
+      return iResized;
+    }
+
+    /**
+     * Acquires the string for encoding a compressed image
+     */
+    protected static string stringEncodeImage(Image image)
+    {
+      //Encoder parameters
+      EncoderParameters encoderParams = new EncoderParameters(2);
+      encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+      encoderParams.Param[1] = new EncoderParameter(System.Drawing.Imaging.Encoder.ColorDepth, 8L);
+
+      //Save image to stream, with encoder parms and quality
+      ImageCodecInfo codec = getEncoderInfo("image/jpeg");
+      MemoryStream ms = new MemoryStream();
+      long length1 = ms.Position;
+      image.Save(ms, codec, encoderParams);
+      long length2 = ms.Position;
+      Debug.writeLine("Compressed Image File Size: " + (length2-length1)/1024 + "KByte", ErrorLevel.DEBUG);
+
+      //Convert stream to string
+      byte[] data = ms.ToArray();
+      String returnString = Convert.ToBase64String(data);
+
+      return returnString;
+    }
+
+    public static Image compressImageToImage(FileInfo fileInfo)
+    {
+      return performCompress(fileInfo);
+    }
+  }
+}

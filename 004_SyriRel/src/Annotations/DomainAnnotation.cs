@@ -1,0 +1,9 @@
+using System;
+
+namespace SyriRel.Annotations
+{
+    public class DomainAnnotation : Attribute
+    {
+        public DomainAnnotation() {}
+    }
+}
