@@ -24,7 +24,7 @@ namespace AutoUpdater
             /// The annotation default of 10000 ms applies to the config file, while Main supplies
             /// its own fallback of 5000 ms.
             /// </summary>
-            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.Integer, 10000, "Sleep Time", "The time to wait between check cycles in milliseconds i.e. 1000 milliseconds in a second")]
+            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.Number, 10000, "Sleep Time", "The time to wait between check cycles in milliseconds i.e. 1000 milliseconds in a second")]
             public int sleepInterval;
 
             [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.String, "programs", "Version Directory", "The directory holding the programs to be launched.")]
@@ -46,7 +46,7 @@ namespace AutoUpdater
             [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.String, "", "System Password", "System password authenticate username.")]
             public string password;
 
-            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.Url, "", "Update Url", "The url used to update.")]
+            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.URL, "", "Update Url", "The url used to update.")]
             public string updateUrl;
         }
 
@@ -60,7 +60,7 @@ namespace AutoUpdater
             /// Declared as a string although annotated as an Integer, so it must hold digits only;
             /// 3600000 ms is one hour.
             /// </summary>
-            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.Integer, 3600000, "Sleep Time", "The time to wait between update cycle attempts in milliseconds i.e. 1000 milliseconds in a second")]
+            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.Number, 3600000, "Sleep Time", "The time to wait between update cycle attempts in milliseconds i.e. 1000 milliseconds in a second")]
             public string sleepInterval;
         }
 

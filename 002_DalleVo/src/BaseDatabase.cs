@@ -90,7 +90,7 @@ namespace DalleVo
         public List<Dictionary<string, string>> select(string query)
         {
             // report
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.SQL, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.SelectQuery, SyriRel.ErrorType.Database);
 
             List<Dictionary<string, string>> output = new List<Dictionary<string, string>>();
 
@@ -142,7 +142,7 @@ namespace DalleVo
         public void selectIncremental(string query, SelectIncrementalCallBack callback, Object arguments)
         {
             // report
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.SQL, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.SelectQuery, SyriRel.ErrorType.Database);
 
             IDbConnection dbcon;
 
@@ -191,7 +191,7 @@ namespace DalleVo
         public void selectIncremental(string query, int batchSize, SelectIncrementalBatchCallBack callback, Object arguments)
         {
             // report
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.OverTheTop, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
             List<Dictionary<string, string>> output = new List<Dictionary<string, string>>();
 
@@ -252,7 +252,7 @@ namespace DalleVo
         /// <returns></returns>
         protected virtual int insert(string query, bool isInsert)
         {
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.OverTheTop, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
             IDbConnection dbcon;
             int result = 0;

@@ -61,16 +61,16 @@ namespace DalleVo
             }
 
             // load the selection information.
-            string connectionSettings = Config.get("MSAccess", groupName);
+            string connectionSettings = Config.get("MSAccess", groupName, "");
             password = Config.get(connectionSettings, "password", password);
             database = Config.get(connectionSettings, "database", database);
         }
 
         private void logConnectionSettings()
         {
-            Debug.writeLine("Setting up MSAccess database connection", SyriRel.ErrorLevel.Info);
-            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Info);
-            Debug.writeLine("Credentials: ****", SyriRel.ErrorLevel.Info);
+            Debug.writeLine("Setting up MSAccess database connection", SyriRel.ErrorLevel.Information);
+            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Information);
+            Debug.writeLine("Credentials: ****", SyriRel.ErrorLevel.Information);
         }
 
         protected override IDbConnection getConnection()
@@ -279,7 +279,7 @@ namespace DalleVo
         /// <returns></returns>
         protected override int insert(string query, bool isInsert)
         {
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.OverTheTop, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
             IDbConnection dbcon;
             int result = 0;

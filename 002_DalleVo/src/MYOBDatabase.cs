@@ -57,12 +57,12 @@ namespace DalleVo
 
         private void logConnectionSettings()
         {
-            Debug.writeLine("Setting up MsSql database connection", SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Credentials: " + username + "@****", SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Driver: " + driver, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Binary: " + binary, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Key: " + key, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
+            Debug.writeLine("Setting up MsSql database connection", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Credentials: " + username + "@****", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Driver: " + driver, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Binary: " + binary, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Key: " + key, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
         }
 
         protected override IDbConnection getConnection()
@@ -98,7 +98,7 @@ namespace DalleVo
         /// <returns></returns>
         protected override int insert(string query, bool isInsert)
         {
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.OverTheTop, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
             IDbConnection dbcon;
             int result = 0;

@@ -58,10 +58,10 @@ namespace DalleVo
 
         private void logConnectionSettings()
         {
-            Debug.writeLine("Setting up MsSql database connection", SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Server: " + server, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Credentials: " + username + "@****", SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
+            Debug.writeLine("Setting up MsSql database connection", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Server: " + server, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Credentials: " + username + "@****", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
         }
 
         protected override IDbConnection getConnection()
@@ -95,7 +95,7 @@ namespace DalleVo
         /// <returns></returns>
         protected override int insert(string query, bool isInsert)
         {
-            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.OverTheTop, SyriRel.ErrorType.Database);
+            SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
             IDbConnection dbcon;
             int result = 0;

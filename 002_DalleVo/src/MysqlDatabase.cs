@@ -93,7 +93,7 @@ namespace DalleVo
             // username
             // password
             // database
-            string connectionSettings = Config.get("Mysql", groupName);
+            string connectionSettings = Config.get("Mysql", groupName, "");
             server = Config.get(connectionSettings, "server", server);
             port = Config.get(connectionSettings, "port", port);
             username = Config.get(connectionSettings, "username", username);
@@ -103,10 +103,10 @@ namespace DalleVo
 
         private void logConnectionSettings()
         {
-            Debug.writeLine("Setting up MySql database connection", SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Server: " + server + ":" + port.ToString(), SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Credentials: " + username + "@****", SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
-            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Info, SyriRel.ErrorType.Database);
+            Debug.writeLine("Setting up MySql database connection", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Server: " + server + ":" + port.ToString(), SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Credentials: " + username + "@****", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
+            Debug.writeLine("Database: " + database, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
         }
 
         protected override IDbConnection getConnection()
@@ -163,7 +163,7 @@ namespace DalleVo
         /// <returns></returns>
         protected override int insert(string query, bool isInsert)
         {
-            SyriRel.Debug.writeLine("Running Insert query '" + query + "' ", SyriRel.ErrorLevel.Verbose, SyriRel.ErrorType.Database) ;
+            SyriRel.Debug.writeLine("Running Insert query '" + query + "' ", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database) ;
 
             IDbConnection dbcon;
             int result = 0;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using SyriRel;
+using Debug = SyriRel.Debug;
 using System.IO;
 using System.Reflection;
 using System.Security;
@@ -34,7 +35,7 @@ namespace FennoTro
         process.WaitForExit(600000);
         if (!process.HasExited)
         {
-          Debug.writeLine("Process '" + executable + "' was required to be forced stopped.", ErrorLevel.ERROR);
+          Debug.writeLine("Process '" + executable + "' was required to be forced stopped.", ErrorLevel.Error);
           process.Kill();
         }
         Debug.writeLine("Action process has ended");
@@ -61,7 +62,7 @@ namespace FennoTro
       //Any additional args.
       if (arguments != "")
       {
-        Debug.writeLine("Adding Arguments: " + arguments, ErrorLevel.DEBUG);
+        Debug.writeLine("Adding Arguments: " + arguments, ErrorLevel.Information);
         info.Arguments += " " + arguments;
       }
 
@@ -101,7 +102,7 @@ namespace FennoTro
       }
       catch(Exception e)
       {
-        Debug.writeLine("Failed Launching process '" + e.ToString() + "'", ErrorLevel.ERROR);
+        Debug.writeLine("Failed Launching process '" + e.ToString() + "'", ErrorLevel.Error);
       }
         
     }

@@ -98,7 +98,7 @@ namespace FennoTro
         }
       }
 
-      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.ERROR);
+      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.Error);
       return new List<Dictionary<string, string>>();
     }
 
@@ -124,7 +124,7 @@ namespace FennoTro
         }
       }
 
-      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.ERROR);
+      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.Error);
       return 0;
     }
 
@@ -149,7 +149,7 @@ namespace FennoTro
         }
       }
 
-      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.ERROR);
+      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.Error);
       return 0;
     }
 
@@ -172,7 +172,7 @@ namespace FennoTro
         }
       }
 
-      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.ERROR);
+      Debug.writeLine("Unknown database was attempted to be queried. '" + name + "'", ErrorLevel.Error);
       return 0;
     }
 
@@ -197,13 +197,13 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("Error in query string format: "+e.ToString(), ErrorLevel.ERROR);
-        Debug.writeLine("Query: " + query, ErrorLevel.ERROR);
-        Debug.writeLine("Arguments Count: " + arguments.Length, ErrorLevel.ERROR);
+        Debug.writeLine("Error in query string format: "+e.ToString(), ErrorLevel.Error);
+        Debug.writeLine("Query: " + query, ErrorLevel.Error);
+        Debug.writeLine("Arguments Count: " + arguments.Length, ErrorLevel.Error);
 
         for (int i = 0; i < arguments.Length; i++)
         {
-          Debug.writeLine("Argument " + i + ": " + arguments[i].ToString(), ErrorLevel.ERROR);
+          Debug.writeLine("Argument " + i + ": " + arguments[i].ToString(), ErrorLevel.Error);
         }
 
         return query;

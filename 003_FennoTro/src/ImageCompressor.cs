@@ -36,7 +36,7 @@ namespace FennoTro
       if (image.Width < maxImageSize && image.Height < maxImageSize)
         return image;
 
-      Debug.writeLine("MaxSize of Compressed Image (w or h): " + maxImageSize, ErrorLevel.DEBUG);
+      Debug.writeLine("MaxSize of Compressed Image (w or h): " + maxImageSize, ErrorLevel.Information);
 
       //Resize
       double scalingFactor;
@@ -48,7 +48,7 @@ namespace FennoTro
       //Compressed Size
       Size cSize = new Size((int)(image.Width / scalingFactor), (int)(image.Height / scalingFactor));
 
-      Debug.writeLine("Compressed Image Dimentions: " + cSize.Width + " x " + cSize.Height, ErrorLevel.DEBUG);
+      Debug.writeLine("Compressed Image Dimentions: " + cSize.Width + " x " + cSize.Height, ErrorLevel.Information);
 
       //Resize
       Image iResized = new Bitmap(image, cSize);
@@ -79,11 +79,11 @@ namespace FennoTro
       
       Image image = Image.FromFile(fileInfo.FullName);
 
-      Debug.writeLine("Start Compress Image: " + fileInfo.FullName, ErrorLevel.DEBUG);
+      Debug.writeLine("Start Compress Image: " + fileInfo.FullName, ErrorLevel.Information);
 
-      Debug.writeLine("Uncompressed Image Dimentions: " + image.Width + " x " + image.Height, ErrorLevel.DEBUG);
+      Debug.writeLine("Uncompressed Image Dimentions: " + image.Width + " x " + image.Height, ErrorLevel.Information);
 
-      Debug.writeLine("Umcompressed Image File Size: " + fileInfo.Length/1024 + "KByte", ErrorLevel.DEBUG);
+      Debug.writeLine("Umcompressed Image File Size: " + fileInfo.Length/1024 + "KByte", ErrorLevel.Information);
       
       Image iResized = resizeImage(image);
       
@@ -106,7 +106,7 @@ namespace FennoTro
       long length1 = ms.Position;
       image.Save(ms, codec, encoderParams);
       long length2 = ms.Position;
-      Debug.writeLine("Compressed Image File Size: " + (length2-length1)/1024 + "KByte", ErrorLevel.DEBUG);
+      Debug.writeLine("Compressed Image File Size: " + (length2-length1)/1024 + "KByte", ErrorLevel.Information);
 
       //Convert stream to string
       byte[] data = ms.ToArray();

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Security;
 using SyriRel;
+using Debug = SyriRel.Debug;
 
 namespace FennoTro
 {
@@ -27,7 +28,7 @@ namespace FennoTro
         
         public void stop()
         {
-            Debug.writeLine("Update Thread Stopping", ErrorLevel.information);
+            Debug.writeLine("Update Thread Stopping", ErrorLevel.Information);
             if (thread != null && thread.IsAlive)
             {
                 thread.Abort();
@@ -35,10 +36,10 @@ namespace FennoTro
             }
             
             //stop the process that runs the actions from the thread
-            Debug.writeLine("Runner Process Stopping", ErrorLevel.information);
+            Debug.writeLine("Runner Process Stopping", ErrorLevel.Information);
             stopProcess();
             
-            Debug.writeLine("Service Stopped", ErrorLevel.information);
+            Debug.writeLine("Service Stopped", ErrorLevel.Information);
         }
         
         public void start()
@@ -47,11 +48,11 @@ namespace FennoTro
             Pipe pipe = new Pipe(pipeFilepath);
             pipe.delete();
             
-            Debug.writeLine("Service Starting", ErrorLevel.information);
-            Debug.writeLine("Runner Process Starting", ErrorLevel.information);
+            Debug.writeLine("Service Starting", ErrorLevel.Information);
+            Debug.writeLine("Runner Process Starting", ErrorLevel.Information);
             startProcess(false);
             
-            Debug.writeLine("Update Thread Starting", ErrorLevel.information);
+            Debug.writeLine("Update Thread Starting", ErrorLevel.Information);
             thread = new Thread(update.process);
             thread.Start();
         }
@@ -65,7 +66,7 @@ namespace FennoTro
             DirectoryInfo versionDirectoryInfo = new DirectoryInfo(versionDirectoryPath);
             if(!versionDirectoryInfo.Exists)
             {
-                Debug.writeLine("During start process, failed opening directory '" + versionDirectoryPath + "'", ErrorLevel.error);
+                Debug.writeLine("During start process, failed opening directory '" + versionDirectoryPath + "'", ErrorLevel.Error);
                 return;
             }
             
@@ -73,12 +74,12 @@ namespace FennoTro
             FileInfo evvovanRunnerInfo = new FileInfo(evvovanRunnerPath);
             if(!evvovanRunnerInfo.Exists)
             {
-                Debug.writeLine("During start process, failed finding binary '" + evvovanRunnerPath + "'", ErrorLevel.error);
+                Debug.writeLine("During start process, failed finding binary '" + evvovanRunnerPath + "'", ErrorLevel.Error);
                 return;
             }
             
             ProcessStartInfo startInfo = new ProcessStartInfo(evvovanRunnerPath);
-            Debug.writeLine("Setting up process '" + evvovanRunnerPath + "'", ErrorLevel.information);
+            Debug.writeLine("Setting up process '" + evvovanRunnerPath + "'", ErrorLevel.Information);
             startInfo.WindowStyle = ProcessWindowStyle.Hidden;
             startInfo.CreateNoWindow = true;
             startInfo.UseShellExecute = false;
@@ -88,19 +89,19 @@ namespace FennoTro
             
             String runnerPath = Assembly.GetExecutingAssembly().Location;
             startInfo.WorkingDirectory = versionDirectoryPath;
-            Debug.writeLine(" -- Working Directory '" + versionDirectoryPath + "'", ErrorLevel.information);
+            Debug.writeLine(" -- Working Directory '" + versionDirectoryPath + "'", ErrorLevel.Information);
             
             if(Config.has("Application", "username"))
             {
                 String username = Config.get("Application", "username", "");
-                Debug.writeLine(" -- Username '" + username + "'", ErrorLevel.information);
+                Debug.writeLine(" -- Username '" + username + "'", ErrorLevel.Information);
                 startInfo.UserName = username;
             }
             
             if(Config.has("Application", "password"))
             {
                 String passwordString = Config.get("Application", "password", "");
-                Debug.writeLine(" -- Password '********'", ErrorLevel.information);
+                Debug.writeLine(" -- Password '********'", ErrorLevel.Information);
                 
                 SecureString password = new SecureString();
                 foreach(char c in passwordString) password.AppendChar(c);
@@ -111,7 +112,7 @@ namespace FennoTro
             {
                 process = Process.Start(startInfo);
                 
-                Debug.writeLine("Process Launching '" + evvovanRunnerPath + "'", ErrorLevel.information);
+                Debug.writeLine("Process Launching '" + evvovanRunnerPath + "'", ErrorLevel.Information);
                 
                 if(patchConfigs) pipe.write("patch");
                 
@@ -119,7 +120,7 @@ namespace FennoTro
                 
             } catch(Exception e)
             {
-                Debug.writeLine("Failed Launching process '" + e.ToString() + "'", ErrorLevel.error);
+                Debug.writeLine("Failed Launching process '" + e.ToString() + "'", ErrorLevel.Error);
             }
         }
         
@@ -133,14 +134,14 @@ namespace FennoTro
                 
                 if(!process.HasExited)
                 {
-                    Debug.writeLine("Attempting to kill process", ErrorLevel.information);
+                    Debug.writeLine("Attempting to kill process", ErrorLevel.Information);
                     pipe.write("kill");
-                    Debug.writeLine("Waiting for process to exit", ErrorLevel.information);
+                    Debug.writeLine("Waiting for process to exit", ErrorLevel.Information);
                     process.WaitForExit();
                 }
             }
             
-            Debug.writeLine("Process is stopped", ErrorLevel.information);
+            Debug.writeLine("Process is stopped", ErrorLevel.Information);
             process = null;
         }
 

@@ -6,6 +6,7 @@ using System.Threading;
 using System.IO;
 using System.Reflection;
 using SyriRel;
+using Debug = SyriRel.Debug;
 
 namespace FennoTro
 {
@@ -40,7 +41,7 @@ namespace FennoTro
 
         public void stop()
         {
-            Debug.writeLine("Stopping Runner.", ErrorLevel.information);
+            Debug.writeLine("Stopping Runner.", ErrorLevel.Information);
             
             foreach(BaseAction action in actions) 
             {
@@ -77,7 +78,7 @@ namespace FennoTro
         {
             Pipe pipe = new Pipe(communicationFilename);
             String readCommand = pipe.read();
-            Debug.writeLine("Pipe Message received '" + readCommand + "'", ErrorLevel.information);
+            Debug.writeLine("Pipe Message received '" + readCommand + "'", ErrorLevel.Information);
             return readCommand;
         }
 
@@ -120,11 +121,11 @@ namespace FennoTro
                     start();
                     break;
                 case "patch":
-                    Debug.writeLine("Patching Config file", ErrorLevel.information);
+                    Debug.writeLine("Patching Config file", ErrorLevel.Information);
                     patchConfig();
                     break;
                 case "kill":
-                    Debug.writeLine("Received Kill command.",ErrorLevel.warning);
+                    Debug.writeLine("Received Kill command.",ErrorLevel.Warning);
                     stop();
                     break;
                 default:
@@ -137,7 +138,7 @@ namespace FennoTro
             actions = new List<BaseAction>();
             Dictionary<String, String> programsList = Config.getDomainKeysStartingWith("Application", "program");
             
-            Debug.writeLine("Found " + programsList.Count.ToString() + " Actions to Process.", ErrorLevel.production);
+            Debug.writeLine("Found " + programsList.Count.ToString() + " Actions to Process.", ErrorLevel.Notice);
             
             foreach(String programKey in programsList.Keys)
             {
@@ -148,27 +149,27 @@ namespace FennoTro
                 }
                 
                 String exec = Config.get(programDomain, "exec", "");
-                Debug.writeLine("Program: " + programKey + " exec: " + exec, ErrorLevel.production);
+                Debug.writeLine("Program: " + programKey + " exec: " + exec, ErrorLevel.Notice);
 
                 String args = Config.get(programDomain, "args", "");
                 
                 if (Config.has(programDomain, "everyNSeconds"))
                 {
                     int interval = Config.get(programDomain, "everyNSeconds", 1);
-                    Debug.writeLine("EveryNSeconds: " + interval.ToString(), ErrorLevel.production);
+                    Debug.writeLine("EveryNSeconds: " + interval.ToString(), ErrorLevel.Notice);
                     actions.Add(new EveryNSecondsAction(exec, args, interval ));
                 } 
                 else if (Config.has(programDomain, "cron"))
                 {
 
                     String cron = Config.get(programDomain, "cron", "* * * * *");
-                    Debug.writeLine("Cron: " + cron, ErrorLevel.production);
+                    Debug.writeLine("Cron: " + cron, ErrorLevel.Notice);
                     actions.Add(new CronAction(exec, args, cron));
                     
                 }
                 else if (Config.has(programDomain, "keepRunning"))
                 {
-                    Debug.writeLine("Keep Running", ErrorLevel.production);
+                    Debug.writeLine("Keep Running", ErrorLevel.Notice);
                     actions.Add(new KeepAliveAcction(exec, args));
                 }
             }
@@ -189,14 +190,14 @@ namespace FennoTro
                 action.trigger();
             }
             
-            Debug.writeLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss"), ErrorLevel.production);
+            Debug.writeLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss"), ErrorLevel.Notice);
         }
 
         public void run()
         {
             int sleepInterval = Config.get("Application", "sleepInterval", Runner.sleepInterval);
             
-            Debug.writeLine("Starting Runner.", ErrorLevel.information);
+            Debug.writeLine("Starting Runner.", ErrorLevel.Information);
             
             do
             {
@@ -205,7 +206,7 @@ namespace FennoTro
                 Thread.Sleep(sleepInterval);
             } while (!started);
             
-            Debug.writeLine("Starting Processing.", ErrorLevel.information);
+            Debug.writeLine("Starting Processing.", ErrorLevel.Information);
             
             do
             {
@@ -213,7 +214,7 @@ namespace FennoTro
                 processActions();
             } while (isActive);
             
-            Debug.writeLine("Runner Stopped.", ErrorLevel.information);
+            Debug.writeLine("Runner Stopped.", ErrorLevel.Information);
         }
     }
 }

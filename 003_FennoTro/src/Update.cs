@@ -49,7 +49,7 @@ namespace FennoTro
       di = new DirectoryInfo(Config.path() + Config.get("Application", "versionDirectory", versionDirectory));
       if (!di.Exists)
       {
-        Debug.writeLine("Runner Directory doesnt exist creating '" + di.FullName + "'", ErrorLevel.ERROR);
+        Debug.writeLine("Runner Directory doesnt exist creating '" + di.FullName + "'", ErrorLevel.Error);
         di.Create();
       }
     }
@@ -61,7 +61,7 @@ namespace FennoTro
       di = new DirectoryInfo(Config.path() + Config.get("Application", "versionTempDirectory", tempDirectory));
       if (!di.Exists)
       {
-        Debug.writeLine("Runner Temp Directory doesnt exist creating '" + di.FullName + "'", ErrorLevel.WARNING);
+        Debug.writeLine("Runner Temp Directory doesnt exist creating '" + di.FullName + "'", ErrorLevel.Warning);
         di.Create();
       }
     }
@@ -77,7 +77,7 @@ namespace FennoTro
       FileInfo fi = new FileInfo(file);
       if (!fi.Exists)
       {
-        Debug.writeLine("Runner Directory version file doesnt exist creating '" + fi.FullName + "' with default '0' version.", ErrorLevel.ERROR);
+        Debug.writeLine("Runner Directory version file doesnt exist creating '" + fi.FullName + "' with default '0' version.", ErrorLevel.Error);
 
         StreamWriter sr = new StreamWriter(new FileStream(file, FileMode.Create));
         sr.WriteLine("0");
@@ -142,7 +142,7 @@ namespace FennoTro
       }
       catch (Exception)
       {
-        Debug.writeLine("Cannot read server response to latest version request.", ErrorLevel.ERROR);
+        Debug.writeLine("Cannot read server response to latest version request.", ErrorLevel.Error);
       }
 
       return ret;
@@ -188,7 +188,7 @@ namespace FennoTro
 
       if (!isInsideDirectory(tempdir, filePath))
       {
-        Debug.writeLine("File '" + file + "' lies outside of the temp directory.", ErrorLevel.WARNING);
+        Debug.writeLine("File '" + file + "' lies outside of the temp directory.", ErrorLevel.Warning);
         return false;
       }
 
@@ -222,7 +222,7 @@ namespace FennoTro
       //compare MD5
       if (md5 != tempFileMD5)
       {
-        Debug.writeLine("File '" + file + "' downloaded with bad MD5.", ErrorLevel.WARNING);
+        Debug.writeLine("File '" + file + "' downloaded with bad MD5.", ErrorLevel.Warning);
         return false;
       }
 
@@ -236,7 +236,7 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("File '" + file + "' failed being written: " + e.ToString(), ErrorLevel.ERROR);
+        Debug.writeLine("File '" + file + "' failed being written: " + e.ToString(), ErrorLevel.Error);
         return false;
       }
 
@@ -285,7 +285,7 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("Error while downloading update: "+e.ToString(), ErrorLevel.ERROR);
+        Debug.writeLine("Error while downloading update: "+e.ToString(), ErrorLevel.Error);
         return false;
       }
       return ret;
@@ -318,7 +318,7 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("FATAL ERROR: Unable to move old config files " + e.ToString(), ErrorLevel.CRITICAL);
+        Debug.writeLine("FATAL ERROR: Unable to move old config files " + e.ToString(), ErrorLevel.FatalError);
         throw new Exception("FATAL ERROR CHECK LOGS");
       }
 
@@ -326,7 +326,7 @@ namespace FennoTro
       DirectoryInfo curDir = new DirectoryInfo(dir);
       if (!curDir.Exists)
       {
-        Debug.writeLine("Failed locating runner directory '" + curDir.FullName + "'", ErrorLevel.ERROR);
+        Debug.writeLine("Failed locating runner directory '" + curDir.FullName + "'", ErrorLevel.Error);
         return false;
       }
 
@@ -334,7 +334,7 @@ namespace FennoTro
       DirectoryInfo tempInfo = new DirectoryInfo(tempdir);
       if (!tempInfo.Exists)
       {
-        Debug.writeLine("Failed locating temp directory '" + tempInfo.FullName + "'", ErrorLevel.ERROR);
+        Debug.writeLine("Failed locating temp directory '" + tempInfo.FullName + "'", ErrorLevel.Error);
         return false;
       }
 
@@ -345,7 +345,7 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("Failed moving runner directory to temp directory'" + curDir.FullName + "' to '" + movedDir + "' " + e.ToString(), ErrorLevel.ERROR);
+        Debug.writeLine("Failed moving runner directory to temp directory'" + curDir.FullName + "' to '" + movedDir + "' " + e.ToString(), ErrorLevel.Error);
         System.Threading.Thread.Sleep(10000);
         return false;
       }
@@ -357,18 +357,18 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("Failed moving runnder directory to temp directory'" + tempInfo.FullName + "' to '" + dir + "' " + e.ToString(), ErrorLevel.ERROR);
+        Debug.writeLine("Failed moving runnder directory to temp directory'" + tempInfo.FullName + "' to '" + dir + "' " + e.ToString(), ErrorLevel.Error);
 
         //else attempt to undo
         try
         {
           undoInfo = new DirectoryInfo(movedDir);
-          Debug.writeLine("Attempting to undo update '" + undoInfo.FullName + "' to '" + dir + "' ", ErrorLevel.ERROR);
+          Debug.writeLine("Attempting to undo update '" + undoInfo.FullName + "' to '" + dir + "' ", ErrorLevel.Error);
           undoInfo.MoveTo(dir);
         }
         catch (Exception e2)
         {
-          Debug.writeLine("FATAL ERROR: Undo update failed " + e2.ToString(), ErrorLevel.CRITICAL);
+          Debug.writeLine("FATAL ERROR: Undo update failed " + e2.ToString(), ErrorLevel.FatalError);
           throw new Exception("FATAL ERROR CHECK LOGS");
         }
 
@@ -425,7 +425,7 @@ namespace FennoTro
       }
       catch (Exception e)
       {
-        Debug.writeLine("Update process has failed: " + e.ToString(), ErrorLevel.ERROR);
+        Debug.writeLine("Update process has failed: " + e.ToString(), ErrorLevel.Error);
       }
     }
 

@@ -55,7 +55,7 @@ namespace TALVORIA
         {
             Pipe pipe = new Pipe(communicationFilename);
             String data = pipe.read();
-            Debug.writeLine("Pipe Message received '" + data + "'", ErrorLevel.Debug);
+            Debug.writeLine("Pipe Message received '" + data + "'", ErrorLevel.Information);
 
             return data;
         }
@@ -82,7 +82,7 @@ namespace TALVORIA
                         break;
 
                     case "kill":
-                        Debug.writeLine("Received Kill command.", ErrorLevel.High);
+                        Debug.writeLine("Received Kill command.", ErrorLevel.Warning);
                         //Just exit
                         package.stopTests();
                         System.Windows.Forms.Application.Exit();

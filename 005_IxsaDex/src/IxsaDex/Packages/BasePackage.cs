@@ -88,7 +88,7 @@ namespace IxsaDex.Packages
                     }
                     catch (Exception ex)
                     {
-                        Debug.writeLine("Couldnt find marker invoice.'" + marker + "' for customInvoiceDescription", ErrorLevel.WARNING, ErrorType.SILENT, ex);
+                        Debug.writeLine("Couldnt find marker invoice.'" + marker + "' for customInvoiceDescription", ErrorLevel.Warning, ErrorType.Unknown, ex);
                     }
                 }
                 description = custDesc;

@@ -179,7 +179,7 @@ namespace IxsaDex.Packages
                 var res = Database.select("QuotePlus", select, creditorCode);
                 if (res.Count != 1)
                 {
-                    Debug.writeLine("Cannot determine COACode for '" + creditorCode + "'", ErrorLevel.NOTIFY);
+                    Debug.writeLine("Cannot determine COACode for '" + creditorCode + "'", ErrorLevel.Notice);
                     coaCode = "PC_UNK";
                     return coaCode;
                 }
@@ -228,7 +228,7 @@ namespace IxsaDex.Packages
                 List<InvoiceLine> lines = new List<InvoiceLine>();
 
                 string data = this.data["lineItemData"];
-                Debug.writeLine("Original Line Data: '" + data + "'", ErrorLevel.IMPORTANT);
+                Debug.writeLine("Original Line Data: '" + data + "'", ErrorLevel.Notice);
 
                 string[] lineData = data.Split(d, StringSplitOptions.RemoveEmptyEntries);
 

@@ -11,7 +11,7 @@ namespace IxsaDex.Packages
 
         public InvoiceLine(string data)
         {
-            Debug.writeLine("InvoiceLine Data: '"+ data + "'", ErrorLevel.IMPORTANT);
+            Debug.writeLine("InvoiceLine Data: '"+ data + "'", ErrorLevel.Notice);
 
 
             string[] delim = { "^^" };

@@ -50,13 +50,13 @@ namespace IxsaDex.Packages
         {
             foreach (string drive in Storage.getDriveList())
             {
-                Debug.writeLine("Checking Drive: " + drive, ErrorLevel.ELTell);
+                Debug.writeLine("Checking Drive: " + drive, ErrorLevel.Notice);
                 testStatus[0] = drive;
 
                 string[] searchResults = Storage.findExact(drive, customPluginFolder);
                 foreach (string folder in searchResults)
                 {
-                    Debug.writeLine("Checking Directory: " + folder, ErrorLevel.ELTell);
+                    Debug.writeLine("Checking Directory: " + folder, ErrorLevel.Notice);
                     checkImportDirectory(folder);
                 }
             }
@@ -91,13 +91,13 @@ namespace IxsaDex.Packages
                 {
                     try
                     {
-                        Debug.writeLine("Adding Import map: " + destinationFile, ErrorLevel.ELInfo);
+                        Debug.writeLine("Adding Import map: " + destinationFile, ErrorLevel.Information);
                         File.Copy(sourceFile, destinationFile, true);
                     }
                     catch (Exception)
                     {
                         Debug.writeLine("Failed copying file " + sourceFile +
-                            " to " + destinationFile, ErrorLevel.ELError);
+                            " to " + destinationFile, ErrorLevel.Error);
                     }
                 }
             }
@@ -237,8 +237,8 @@ namespace IxsaDex.Packages
                 invoiceValue,
                 description);
 
-            Debug.writeLine("Looking for line matching:", ErrorLevel.ELTell, ErrorType.ETException);
-            Debug.writeLine("S: " + matchString, ErrorLevel.ELTell, ErrorType.ETException);
+            Debug.writeLine("Looking for line matching:", ErrorLevel.Notice, ErrorType.Debugging);
+            Debug.writeLine("S: " + matchString, ErrorLevel.Notice, ErrorType.Debugging);
 
             foreach (List<string> result in results)
             {
@@ -260,7 +260,7 @@ namespace IxsaDex.Packages
                     resultInvoiceTotal.ToString(),
                     resultDescription);
 
-                Debug.writeLine("T: " + resultString, ErrorLevel.ELTell, ErrorType.ETException);
+                Debug.writeLine("T: " + resultString, ErrorLevel.Notice, ErrorType.Debugging);
 
                 if (resultInvoiceNumber == invoiceNumber &&
                     resultQuoteNumber == quoteNumber &&
@@ -268,12 +268,12 @@ namespace IxsaDex.Packages
                     invoiceValueMatch(resultInvoiceTotal, double.Parse(invoiceValue)) &&
                     resultDescription == description)
                 {
-                    Debug.writeLine("Found Match", ErrorLevel.ELTell, ErrorType.ETException);
+                    Debug.writeLine("Found Match", ErrorLevel.Notice, ErrorType.Debugging);
                     return true;
                 }
             }
 
-            Debug.writeLine("No Match Found", ErrorLevel.ELTell, ErrorType.ETException);
+            Debug.writeLine("No Match Found", ErrorLevel.Notice, ErrorType.Debugging);
             return false;
         }
 
@@ -289,7 +289,7 @@ namespace IxsaDex.Packages
             Debug.writeLine(
                 "Writing PO to Moneyworks Quote#: '" +
                 invoice.getPurchaserQuoteNr() + "' Order#: '" +
-                invoice.getPurchaserOrderNr() + "'", ErrorLevel.ELInfo);
+                invoice.getPurchaserOrderNr() + "'", ErrorLevel.Information);
 
             string reference = invoice["purchaserQuoteNr"] + "\t" +
                 invoiceDate.ToString("dd/MM/yyyy") + "\t" +

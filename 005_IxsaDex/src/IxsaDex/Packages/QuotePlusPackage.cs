@@ -57,7 +57,7 @@ namespace IxsaDex.Packages
                 "UPDATE \"SYS_OPT\" set \"INTEGER\" = \"INTEGER\" + 1 where \"OPTION\" = 'LastSesTrans#';");
 
             string sessTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
-            Debug.writeLine("Created new Session Id '" + sessTransId + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Created new Session Id '" + sessTransId + "'", ErrorLevel.Information);
             return sessTransId;
         }
 
@@ -72,7 +72,7 @@ namespace IxsaDex.Packages
                 "UPDATE \"SYS_OPT\" set \"INTEGER\" = \"INTEGER\" + 1 where \"OPTION\" = 'LastSysTrans#';");
 
             string sessTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
-            Debug.writeLine("Created new CoaTran SysTrans Id '" + sessTransId + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Created new CoaTran SysTrans Id '" + sessTransId + "'", ErrorLevel.Information);
             return sessTransId;
         }
 
@@ -87,7 +87,7 @@ namespace IxsaDex.Packages
                 "UPDATE \"SYS_OPT\" set \"INTEGER\" = \"INTEGER\" + 1 where \"OPTION\" = 'LastCoaSysTrans';");
 
             string sessTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
-            Debug.writeLine("Created new CoaTran2 SysTrans Id '" + sessTransId + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Created new CoaTran2 SysTrans Id '" + sessTransId + "'", ErrorLevel.Information);
             return sessTransId;
         }
 
@@ -111,7 +111,7 @@ VALUES
                     invoice.getTotalValue(),
                     calculatePriceDifference(invoice)
                 });
-            Debug.writeLine("Written new Session of value '" + invoice.getTotalValue() + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new Session of value '" + invoice.getTotalValue() + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -151,7 +151,7 @@ null,null,null,'{0}');";
                     quoteAddit,
                     jobNumber,
                     sysTrans});
-            Debug.writeLine("Written new APTrans of value '" + invoice.getTotalValue() + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new APTrans of value '" + invoice.getTotalValue() + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -196,7 +196,7 @@ VALUES
                     data["itemCode"],
                     invoiceLine.getQuantity()
                 });
-            Debug.writeLine("Written new CoaTran Part of value '" + data["cost"] + "' x '" + invoiceLine.getQuantity() + "' = '" + value + "', '" + data["list"] + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new CoaTran Part of value '" + data["cost"] + "' x '" + invoiceLine.getQuantity() + "' = '" + value + "', '" + data["list"] + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -229,7 +229,7 @@ VALUES
                     jobNumber,
                     gstAccount
                 });
-            Debug.writeLine("Written new CoaTrans Tax of value '" + tax + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new CoaTrans Tax of value '" + tax + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -265,7 +265,7 @@ null, '{8}', null,'',null,
                     invoice.getSupplierAccountCode(),
                     apAccount
                 });
-            Debug.writeLine("Written new CoaTran2 Summary of value '" + invoice.getTotalValue() + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new CoaTran2 Summary of value '" + invoice.getTotalValue() + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -308,7 +308,7 @@ VALUES
                     data["itemCode"],
                     invoiceLine.getQuantity()
                 });
-            Debug.writeLine("Written new CoaTran2 Part of value '" + data["cost"] + "' x '" + invoiceLine.getQuantity() + "' = '" + value + "', '" + data["list"] + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new CoaTran2 Part of value '" + data["cost"] + "' x '" + invoiceLine.getQuantity() + "' = '" + value + "', '" + data["list"] + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -344,7 +344,7 @@ VALUES
                     jobNumber,
                     gstAccount
                 });
-            Debug.writeLine("Written new CoaTrans2 Tax of value '" + tax + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Written new CoaTrans2 Tax of value '" + tax + "'", ErrorLevel.Information);
             return id.ToString();
         }
 
@@ -358,7 +358,7 @@ VALUES
                     invoice.getTotalValue(),
                     date
                 });
-            Debug.writeLine("Updated APMast for '" + invoice.getSupplierAccountCode() + "' value by '" + invoice.getTotalValue() + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Updated APMast for '" + invoice.getSupplierAccountCode() + "' value by '" + invoice.getTotalValue() + "'", ErrorLevel.Information);
         }
 
         protected void updateCOAMast(Invoice invoice)
@@ -375,8 +375,8 @@ VALUES
                         gstAccount,
                         calculatePriceDifference(invoice)
                 });
-            Debug.writeLine("Updated COAMast for '" + apAccount + "' value by '" + invoice.getTotalValue() + "'", ErrorLevel.INFORMATION);
-            Debug.writeLine("Updated COAMast for '" + gstAccount + "' value by ('" + calculatePriceDifference(invoice) + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Updated COAMast for '" + apAccount + "' value by '" + invoice.getTotalValue() + "'", ErrorLevel.Information);
+            Debug.writeLine("Updated COAMast for '" + gstAccount + "' value by ('" + calculatePriceDifference(invoice) + "'", ErrorLevel.Information);
         }
 
         public string calculateTax(string valueString)
@@ -418,7 +418,7 @@ VALUES
                     invoice["purchaseOrderDate"],
                     data["cost"]
                 });
-            Debug.writeLine("Updating QTEDTL setting Invoice List Price, '" + data["list"] + "' for '" + invoiceLine.getId() + "'", ErrorLevel.INFORMATION);
+            Debug.writeLine("Updating QTEDTL setting Invoice List Price, '" + data["list"] + "' for '" + invoiceLine.getId() + "'", ErrorLevel.Information);
         }
 
         public string calculatePriceDifference(Invoice invoice)

@@ -1,0 +1,22 @@
+#!/usr/bin/env bash
+# Builds every part and runs all tests under mono; the last line reads "N passed, N failed".
+set -u
+cd "$(dirname "$0")/.."
+
+if ! dotnet build Parts.sln -nologo -v q; then
+    echo "0 passed, 1 failed"
+    exit 1
+fi
+
+cd tests/bin/Debug
+mono xunit.console.exe Tests.dll -noappdomain -parallel none | tee xunit.log
+status=${PIPESTATUS[0]}
+
+summary=$(grep -o "Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*" xunit.log | tail -n 1)
+read -r total errors failed skipped <<< "$(echo "$summary" | tr -dc '0-9 ' | tr -s ' ')"
+if [ -z "${total:-}" ]; then
+    echo "0 passed, 1 failed"
+    exit 1
+fi
+echo "$((total - errors - failed - skipped)) passed, $((failed + errors)) failed"
+exit $status
