@@ -8,6 +8,12 @@ if ! dotnet build Parts.sln -nologo -v q; then
     exit 1
 fi
 
+bash tests/services.sh start || { echo "0 passed, 1 failed"; exit 1; }
+trap "bash $PWD/tests/services.sh stop" EXIT
+
+# psqlodbc reaches the test PostgreSQL through libpq's settings
+export PGHOST=127.0.0.1 PGPORT=5433
+
 cd tests/bin/Debug
 mono xunit.console.exe Tests.dll -noappdomain -parallel none | tee xunit.log
 status=${PIPESTATUS[0]}

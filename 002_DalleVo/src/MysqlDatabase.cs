@@ -180,8 +180,8 @@ namespace DalleVo
                 // execute
                 result = dbcmd.ExecuteNonQuery();
 
-                // hack, set the result
-                result = (int)command.LastInsertedId;
+                // an insert returns the new row's id, the others the rows they changed
+                if (isInsert) result = (int)command.LastInsertedId;
 
                 // disconnect
                 dbcon.Close();

@@ -1,0 +1,83 @@
+// Stand-in for the HTTP servers that SyriRel.Network.post talks to and that can't be had here:
+// the database relay of FennoTro.Database. It listens on 127.0.0.1 only and reads the posted
+// values as Network.post sends them, without URL decoding.
+//
+//   mono HttpStandIn.exe <port>
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using DalleVo;
+using SyriRel;
+
+namespace HttpStandIn
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + args[0] + "/");
+            listener.Start();
+            Console.WriteLine("Listening on 127.0.0.1:" + args[0]);
+
+            while (true)
+            {
+                HttpListenerContext context = listener.GetContext();
+                string answer;
+                try
+                {
+                    answer = answerAction(readValues(context.Request));
+                    context.Response.StatusCode = 200;
+                }
+                catch (Exception e)
+                {
+                    answer = e.Message;
+                    context.Response.StatusCode = 500;
+                }
+                byte[] data = Encoding.UTF8.GetBytes(answer);
+                context.Response.ContentLength64 = data.Length;
+                context.Response.OutputStream.Write(data, 0, data.Length);
+                context.Response.Close();
+            }
+        }
+
+        // the body is key=value pairs joined by '&', as sent
+        static Dictionary<string, string> readValues(HttpListenerRequest request)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+            foreach (string pair in body.Split('&'))
+            {
+                int equals = pair.IndexOf('=');
+                if (equals > 0) values[pair.Substring(0, equals)] = pair.Substring(equals + 1);
+            }
+            return values;
+        }
+
+        static string answerAction(Dictionary<string, string> values)
+        {
+            switch (values["action"])
+            {
+                case "select":
+                    return JSON.encode(relayDatabase(values).select(values["query"]));
+                case "insert":
+                    return JSON.encode(relayDatabase(values).insert(values["query"]));
+                case "update":
+                    return JSON.encode(relayDatabase(values).update(values["query"]));
+                case "delete":
+                    return JSON.encode(relayDatabase(values).delete(values["query"]));
+                default:
+                    throw new Exception("Unknown action '" + values["action"] + "'");
+            }
+        }
+
+        // the database named by the posted connection details
+        static IDatabase relayDatabase(Dictionary<string, string> values)
+        {
+            if (values["type"] != "mysql") throw new Exception("Unknown database type '" + values["type"] + "'");
+            return new MysqlDatabase(values["server"], UInt16.Parse(values["port"]), values["username"], values["password"], values["database"]);
+        }
+    }
+}
