@@ -14,9 +14,13 @@ trap "bash $PWD/tests/services.sh stop" EXIT
 # psqlodbc reaches the test PostgreSQL through libpq's settings
 export PGHOST=127.0.0.1 PGPORT=5433
 
+# the folders that tests copy programs into
+rm -rf "${TMPDIR:-/tmp}/parts-tests"
+
 cd tests/bin/Debug
-mono xunit.console.exe Tests.dll -noappdomain -parallel none | tee xunit.log
-status=${PIPESTATUS[0]}
+mono xunit.console.exe Tests.dll -noappdomain -parallel none > xunit.log 2>&1
+status=$?
+cat xunit.log
 
 summary=$(grep -o "Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*" xunit.log | tail -n 1)
 read -r total errors failed skipped <<< "$(echo "$summary" | tr -dc '0-9 ' | tr -s ' ')"

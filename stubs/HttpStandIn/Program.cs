@@ -1,11 +1,14 @@
 // Stand-in for the HTTP servers that SyriRel.Network.post talks to and that can't be had here:
-// the database relay of FennoTro.Database. It listens on 127.0.0.1 only and reads the posted
-// values as Network.post sends them, without URL decoding.
+// the database relay of FennoTro.Database and the update server of FennoTro.Update, which
+// serves the release in the folder named by the second argument. It listens on 127.0.0.1 only
+// and reads the posted values as Network.post sends them, without URL decoding.
 //
-//   mono HttpStandIn.exe <port>
+//   mono HttpStandIn.exe <port> [release folder]
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Text;
 using DalleVo;
@@ -15,8 +18,11 @@ namespace HttpStandIn
 {
     static class Program
     {
+        static string release = null;
+
         static void Main(string[] args)
         {
+            if (args.Length > 1) release = Path.GetFullPath(args[1]);
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + args[0] + "/");
             listener.Start();
@@ -68,9 +74,34 @@ namespace HttpStandIn
                     return JSON.encode(relayDatabase(values).update(values["query"]));
                 case "delete":
                     return JSON.encode(relayDatabase(values).delete(values["query"]));
+                case "getLatestVersion":
+                    return File.ReadAllText(Directory.GetFiles(release, "*.ver")[0]).Trim();
+                case "getVersionFiles":
+                    return String.Join("", releaseFiles().Select(file => file + "|" + md5(File.ReadAllBytes(Path.Combine(release, file))) + "\n"));
+                case "getVersionFile":
+                    return gzipLessHeader(File.ReadAllBytes(Path.Combine(release, values["file"])));
                 default:
                     throw new Exception("Unknown action '" + values["action"] + "'");
             }
+        }
+
+        // the release's files, relative to its folder
+        static IEnumerable<string> releaseFiles()
+        {
+            return Directory.GetFiles(release, "*", SearchOption.AllDirectories).Select(file => file.Substring(release.Length + 1));
+        }
+
+        static string md5(byte[] data)
+        {
+            return BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(data)).Replace("-", "").ToLower();
+        }
+
+        // the file's gzip bytes less their first 8, which Update.uncompressGZ puts back, as base64
+        static string gzipLessHeader(byte[] data)
+        {
+            MemoryStream compressed = new MemoryStream();
+            using (GZipStream zip = new GZipStream(compressed, CompressionMode.Compress)) zip.Write(data, 0, data.Length);
+            return Convert.ToBase64String(compressed.ToArray().Skip(8).ToArray());
         }
 
         // the database named by the posted connection details
