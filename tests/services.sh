@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts (start) or stops (stop) the servers the tests use, each in its own folder on 127.0.0.1:
 # MariaDB on port 3307 (user root, no password, database parts_test) and PostgreSQL on port 5433
-# (user postgres, trusted, database myob_test).
+# (user postgres, trusted, database myob_test), and an FTP server on port 2121 (user parts,
+# password parts, writing into /tmp/parts-test-services/ftp/root).
 set -u
 here=/tmp/parts-test-services
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
@@ -25,9 +26,13 @@ start)
         sleep 1
     done
     psql -h 127.0.0.1 -p 5433 -U postgres -qc "CREATE DATABASE myob_test" > /dev/null || exit 1
+    mkdir -p "$here/ftp/root"
+    /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d "$here/ftp/root" -u parts -P parts > "$here/ftp/server.log" 2>&1 &
+    echo $! > "$here/ftp/ftp.pid"
     ;;
 stop)
     [ -f "$here/mariadb/mariadb.pid" ] && kill "$(cat "$here/mariadb/mariadb.pid")" 2> /dev/null
+    [ -f "$here/ftp/ftp.pid" ] && kill "$(cat "$here/ftp/ftp.pid")" 2> /dev/null
     [ -d "$here/postgres/data" ] && asPostgres "$pgbin/pg_ctl" -D "$here/postgres/data" -m fast stop > /dev/null 2>&1
     true
     ;;

@@ -271,6 +271,7 @@ namespace SyriRel
             config[domain].Remove(key);
             if (config[domain].Keys.Count == 0)
                 config.Remove(domain);
+            lines.RemoveAll(line => line.isEqual(domain, key));
         }
 
 

@@ -51,16 +51,23 @@ namespace SyriRel
                 // Not there yet, so create it.
                 mutex = new System.Threading.Mutex(false, name);
  
-                var allowEveryoneRule = new System.Security.AccessControl
-                    .MutexAccessRule(new System.Security.Principal
-                        .SecurityIdentifier(System.Security.Principal
-                            .WellKnownSidType.WorldSid, null),
-                                System.Security.AccessControl.MutexRights.FullControl,
-                                        System.Security.AccessControl.AccessControlType.Allow);
+                try
+                {
+                    var allowEveryoneRule = new System.Security.AccessControl
+                        .MutexAccessRule(new System.Security.Principal
+                            .SecurityIdentifier(System.Security.Principal
+                                .WellKnownSidType.WorldSid, null),
+                                    System.Security.AccessControl.MutexRights.FullControl,
+                                            System.Security.AccessControl.AccessControlType.Allow);
 
-                var securitySettings = new System.Security.AccessControl.MutexSecurity();
-                securitySettings.AddAccessRule(allowEveryoneRule);
-                mutex.SetAccessControl(securitySettings);
+                    var securitySettings = new System.Security.AccessControl.MutexSecurity();
+                    securitySettings.AddAccessRule(allowEveryoneRule);
+                    mutex.SetAccessControl(securitySettings);
+                }
+                catch (System.PlatformNotSupportedException e)
+                {
+                    Debug.writeLine("Failed setting everyone access on mutex '" + name + "'", ErrorLevel.Warning, ErrorType.AccessRights, e);
+                }
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the HTTP servers that SyriRel.Network.post talks to and that can't be had here:
-// the database relay of FennoTro.Database and the update server of FennoTro.Update, which
-// serves the release in the folder named by the second argument. It listens on 127.0.0.1 only
-// and reads the posted values as Network.post sends them, without URL decoding.
+// the database relay of FennoTro.Database, the update server of FennoTro.Update, which serves
+// the release in the folder named by the second argument, and the logging server of SyriRel.Debug,
+// which appends each message to logging-server.log in the working directory. It listens on
+// 127.0.0.1 only and reads the posted values as Network.post sends them, without URL decoding.
 //
 //   mono HttpStandIn.exe <port> [release folder]
 using System;
@@ -80,6 +81,9 @@ namespace HttpStandIn
                     return String.Join("", releaseFiles().Select(file => file + "|" + md5(File.ReadAllBytes(Path.Combine(release, file))) + "\n"));
                 case "getVersionFile":
                     return gzipLessHeader(File.ReadAllBytes(Path.Combine(release, values["file"])));
+                case "log":
+                    File.AppendAllText("logging-server.log", values["level"] + "|" + values["type"] + "|" + values["message"] + "\n");
+                    return "";
                 default:
                     throw new Exception("Unknown action '" + values["action"] + "'");
             }
