@@ -199,6 +199,10 @@ namespace Tests
         [Fact]
         public void KeepAliveRelaunchesItsProgramAndStopsItThroughItsPipe()
         {
+            // plays the program kept alive: runs until "kill" is written to the pipe it is given
+            string helper = Config.path() + "keepalive.sh";
+            File.WriteAllText(helper, "#!/bin/sh\nwhile [ \"$(cat \"$1\" 2> /dev/null)\" != kill ]; do sleep 0.2; done\nrm -f \"$1\"\n");
+            Process.Start("chmod", "+x \"" + helper + "\"").WaitForExit();
             WatchedKeepAlive action = new WatchedKeepAlive();
 
             Thread.Sleep(10200);

@@ -121,7 +121,7 @@ void *FindFirstFileW(const uint16_t *fileName, WIN32_FIND_DATAW *data)
     FindHandle *handle = calloc(1, sizeof(FindHandle));
     toPath(fileName, handle->path, sizeof(handle->path));
 
-    /* "folder/*": every entry of the folder */
+    /* a pattern "folder/" followed by a star: every entry of the folder */
     size_t length = strlen(handle->path);
     if (length == 0 || handle->path[length - 1] != '*' || (length > 1 && handle->path[length - 2] != '/'))
     {
