@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
 using DalleVo;
+using FennoTro;
 using SyriRel;
 using Xunit;
 
@@ -14,12 +15,14 @@ namespace Tests
             Servers.useMariaDb();
         }
 
+        // a table of fruit in MariaDB, registered as "fruit"
         static MysqlDatabase fruitTable(params string[] names)
         {
             MysqlDatabase database = new MysqlDatabase();
             database.dropTable("fruit");
             database.update("CREATE TABLE fruit (id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(40))");
-            foreach (string name in names) database.insert("INSERT INTO fruit (name) VALUES ('" + name + "')");
+            Database.add("fruit", database);
+            foreach (string name in names) Database.insert("fruit", "INSERT INTO fruit (name) VALUES ('{0}')", name);
             return database;
         }
 
@@ -28,9 +31,9 @@ namespace Tests
         {
             MysqlDatabase database = fruitTable("apple");
 
-            Assert.Equal(2, database.insert("INSERT INTO fruit (name) VALUES ('pear')"));
-            Assert.Equal(2, database.update("UPDATE fruit SET name = CONCAT(name, 's')"));
-            Assert.Equal(1, database.delete("DELETE FROM fruit WHERE name = 'apples'"));
+            Assert.Equal(2, Database.insert("fruit", "INSERT INTO fruit (name) VALUES ('{0}')", "pear"));
+            Assert.Equal(2, Database.update("fruit", "UPDATE fruit SET name = CONCAT(name, '{0}')", "s"));
+            Assert.Equal(1, Database.delete("fruit", "DELETE FROM fruit WHERE name = '{0}'", "apples"));
 
             List<Dictionary<string, string>> rows = database.select("SELECT id, name FROM fruit");
             Assert.Single(rows);
@@ -116,12 +119,13 @@ namespace Tests
                 new DatabaseColumn("hour", DatabaseColumn.ColumnType.COLUMNTYPE_TIME, 7)
             });
 
-            List<Dictionary<string, string>> columns = database.select("SELECT COLUMN_NAME AS name, COLUMN_TYPE AS type FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = 'every_type' ORDER BY ORDINAL_POSITION");
+            Database.add("types", database);
+            List<Dictionary<string, string>> columns = Database.select("types", "SELECT COLUMN_NAME AS name, COLUMN_TYPE AS type FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = '{0}' ORDER BY ORDINAL_POSITION", "every_type");
             Assert.Equal(new[] { "flag tinyint(1)", "day date", "moment datetime", "price decimal(8,4)", "count mediumint(9)", "label varchar(255)", "hour time" },
                 columns.ConvertAll(column => column["name"] + " " + column["type"]));
 
             database.dropTable("every_type");
-            Assert.Empty(database.select("SHOW TABLES LIKE 'every_type'"));
+            Assert.Empty(Database.select("types", "SHOW TABLES LIKE '{0}'", "every_type"));
         }
 
         [Fact]
@@ -143,15 +147,30 @@ namespace Tests
             database.update("DROP TABLE IF EXISTS cards");
             database.update("CREATE TABLE cards (name VARCHAR(40), balance INT)");
 
-            database.insert("INSERT INTO cards VALUES ('Acme', 10)");
-            database.insert("INSERT INTO cards VALUES ('Bolt', 20)");
-            Assert.Equal(1, database.update("UPDATE cards SET balance = 15 WHERE name = 'Acme'"));
-            Assert.Equal(1, database.delete("DELETE FROM cards WHERE name = 'Bolt'"));
+            Database.add("myob", database);
+
+            Database.insert("myob", "INSERT INTO cards VALUES ('{0}', {1})", "Acme", 10);
+            Database.insert("myob", "INSERT INTO cards VALUES ('{0}', {1})", "Bolt", 20);
+            Assert.Equal(1, Database.update("myob", "UPDATE cards SET balance = {0} WHERE name = '{1}'", 15, "Acme"));
+            Assert.Equal(1, Database.delete("myob", "DELETE FROM cards WHERE name = '{0}'", "Bolt"));
 
             List<Dictionary<string, string>> rows = database.select("SELECT name, balance FROM cards");
             Assert.Single(rows);
             Assert.Equal("Acme", rows[0]["name"]);
             Assert.Equal("15", rows[0]["balance"]);
+        }
+    
+
+        [Fact]
+        public void PsqlDatabaseSelectsAndInsertsThroughTheRegistry()
+        {
+            Database.add("QuotePlusTest", new PSQLDatabase("QuotePlus", "Master", "DB_PASSWORD_PLACEHOLDER"));
+
+            Database.insert("QuotePlusTest", "INSERT INTO \"COAMAST\" (\"ACCOUNT_CODE\", \"CURRENT_BALANCE\") VALUES ('{0}', {1})", "O'K", 12.5);
+
+            List<Dictionary<string, string>> rows = Database.select("QuotePlusTest", "SELECT \"CURRENT_BALANCE\" FROM \"COAMAST\" WHERE \"ACCOUNT_CODE\" = '{0}'", "O'K");
+            Assert.Single(rows);
+            Assert.Equal(12.5m, decimal.Parse(rows[0]["CURRENT_BALANCE"]));
         }
     }
 }

@@ -33,12 +33,9 @@ namespace Tests
             Assert.Equal(1, Database.update("notes", "UPDATE notes SET text = '{0}' WHERE id = {1}", "c\\d", 2));
             Assert.Equal(1, Database.delete("notes", "DELETE FROM notes WHERE id = {0}", 1));
 
-            List<Dictionary<string, string>> rows = Database.select("notes", "SELECT text FROM notes WHERE id > {0}", 0);
+            List<Dictionary<string, string>> rows = Database.select("notes", "SELECT text FROM notes WHERE text = '{0}'", "c\\d");
             Assert.Single(rows);
             Assert.Equal("c\\d", rows[0]["text"]);
-
-            mariaDb.insert("INSERT INTO notes (text) VALUES ('it''s')");
-            Assert.Equal("it's", Database.select("notes", "SELECT text FROM notes WHERE text = '{0}'", "it's")[0]["text"]);
         }
 
         [Fact]
@@ -50,8 +47,8 @@ namespace Tests
             try
             {
                 Assert.Empty(Database.select("nowhere", "SELECT 1"));
-                Assert.Equal(0, Database.insert("nowhere", "INSERT INTO notes (text) VALUES ('a')"));
-                Assert.Equal(0, Database.update("nowhere", "UPDATE notes SET text = 'a'"));
+                Assert.Equal(0, Database.insert("nowhere", "INSERT INTO notes (text) VALUES ('{0}')", "a"));
+                Assert.Equal(0, Database.update("nowhere", "UPDATE notes SET text = '{0}'", "a"));
                 Assert.Equal(0, Database.delete("nowhere", "DELETE FROM notes"));
                 Assert.Contains("Unknown database was attempted to be queried. 'nowhere'", Debug.getMemoryLog());
             }

@@ -11,8 +11,9 @@ fi
 bash tests/services.sh start || { echo "0 passed, 1 failed"; exit 1; }
 trap "bash $PWD/tests/services.sh stop" EXIT
 
-# psqlodbc reaches the test PostgreSQL through libpq's settings
-export PGHOST=127.0.0.1 PGPORT=5433
+# psqlodbc reaches the test PostgreSQL through libpq's settings; the QuotePlus data source is
+# defined in stubs/QuotePlus/odbc.ini
+export PGHOST=127.0.0.1 PGPORT=5433 ODBCINI="$PWD/stubs/QuotePlus/odbc.ini"
 
 # the folders that tests copy programs into
 rm -rf "${TMPDIR:-/tmp}/parts-tests"

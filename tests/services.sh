@@ -2,7 +2,8 @@
 # Starts (start) or stops (stop) the servers the tests use, each in its own folder on 127.0.0.1:
 # MariaDB on port 3307 (user root, no password, database parts_test) and PostgreSQL on port 5433
 # (user postgres, trusted, database myob_test), and an FTP server on port 2121 (user parts,
-# password parts, writing into /tmp/parts-test-services/ftp/root).
+# password parts, writing into /tmp/parts-test-services/ftp/root). MariaDB also holds the
+# QuotePlus stand-in database of stubs/QuotePlus as quoteplus, for the user Master.
 set -u
 here=/tmp/parts-test-services
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
@@ -26,6 +27,14 @@ start)
         sleep 1
     done
     psql -h 127.0.0.1 -p 5433 -U postgres -qc "CREATE DATABASE myob_test" > /dev/null || exit 1
+    quoteplus="$(dirname "$0")/../stubs/QuotePlus"
+    mariadb --no-defaults -h 127.0.0.1 -P 3307 -u root -e "CREATE DATABASE quoteplus;
+        CREATE USER Master@localhost IDENTIFIED BY 'DB_PASSWORD_PLACEHOLDER'; GRANT ALL ON quoteplus.* TO Master@localhost;" || exit 1
+    mariadb --no-defaults -h 127.0.0.1 -P 3307 -u root quoteplus < "$quoteplus/schema.sql" || exit 1
+    for rows in "$quoteplus"/*.tsv; do
+        mariadb --no-defaults --local-infile=1 -h 127.0.0.1 -P 3307 -u root quoteplus \
+            -e "LOAD DATA LOCAL INFILE '$rows' INTO TABLE \`$(basename "$rows" .tsv)\` IGNORE 1 LINES" || exit 1
+    done
     mkdir -p "$here/ftp/root"
     /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d "$here/ftp/root" -u parts -P parts > "$here/ftp/server.log" 2>&1 &
     echo $! > "$here/ftp/ftp.pid"

@@ -53,7 +53,7 @@ namespace IxsaDex.Packages
                 Debug.writeLine("Checking Drive: " + drive, ErrorLevel.Notice);
                 testStatus[0] = drive;
 
-                string[] searchResults = Storage.findExact(drive, customPluginFolder);
+                List<string> searchResults = Storage.findExact(drive, customPluginFolder);
                 foreach (string folder in searchResults)
                 {
                     Debug.writeLine("Checking Directory: " + folder, ErrorLevel.Notice);
