@@ -19,7 +19,8 @@ export PGHOST=127.0.0.1 PGPORT=5433 ODBCINI="$PWD/stubs/QuotePlus/odbc.ini"
 rm -rf "${TMPDIR:-/tmp}/parts-tests"
 
 cd tests/bin/Debug
-mono xunit.console.exe Tests.dll -noappdomain -parallel none > xunit.log 2>&1
+# the window tests run on a virtual display
+xvfb-run -a mono xunit.console.exe Tests.dll -noappdomain -parallel none > xunit.log 2>&1
 status=$?
 cat xunit.log
 

@@ -94,7 +94,7 @@ namespace SyriRel{
                         if (findData.cFileName == "." || findData.cFileName == "..")
                             continue;
 
-                        String fullpath = directory + (directory.EndsWith("\\") ? "" : "\\") + findData.cFileName;
+                        String fullpath = directory + (directory.EndsWith("\\") || directory.EndsWith("/") ? "" : "\\") + findData.cFileName;
                         bool isDir = (findData.dwFileAttributes & FileAttributes.Directory) != 0;
 
                         if (directoriesOnly)

@@ -93,6 +93,7 @@ namespace TALVORIA
 
         private void threadChecker_Tick(object sender, EventArgs e)
         {
+            checkCommunicationPipe();
             if (package.allTestsPassed())        
             {
                 continueButton.Text = "Launching";
@@ -165,7 +166,8 @@ namespace TALVORIA
         private void CheckListForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             package.stopTests();
-            Application.Exit();
+            // Application.Exit closes this form too, which must not exit once more.
+            if (e.CloseReason != CloseReason.ApplicationExitCall) Application.Exit();
         }
     }
 }
