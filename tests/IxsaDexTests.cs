@@ -14,6 +14,28 @@ using Xunit;
 
 namespace Tests
 {
+    // a pending invoice as the program keeps it
+    static class PendingInvoice
+    {
+        public static Dictionary<string, string> data(string number, string supplier, string supplierCode, string glCode)
+        {
+            return new Dictionary<string, string> {
+                { "purchaserOrderID", "1" }, { "purchaserQuoteNr", "Q" + number }, { "purchaserOrderNr", "PO" + number },
+                { "supplierInvoiceNr", "INV" + number }, { "supplierAccountName", supplier }, { "supplierAccountCode", supplierCode },
+                { "supplierAccountNumber", "" }, { "invoiceCostTotal", "100" }, { "invoiceItemCount", "1" }, { "glAccountCode", glCode },
+                { "purchaseOrderItemIDList", number }, { "purchaseOrderDate", "2026-12-05" }, { "lineDescn", "Front bumper " + number },
+                { "detail", "" }, { "supplierContactName", "" }, { "supplierAddress1", "" }, { "supplierAddress2", "" },
+                { "supplierAddress3", "" }, { "supplierState", "" }, { "supplierPostCode", "" }, { "supplierPhone", "" },
+                { "supplierFax", "" }, { "supplierEmail", "" }, { "customerType", "" }, { "supplierType", "" }
+            };
+        }
+
+        public static string json(string number, string supplier, string supplierCode, string glCode)
+        {
+            return JSON.encode(data(number, supplier, supplierCode, glCode));
+        }
+    }
+
     public class IxsaDexTests : IDisposable
     {
         // the stand-in company file of MYOBLive, and what it holds
@@ -31,21 +53,6 @@ namespace Tests
             File.Delete(invoicesFile);
             Config.remove("Application", "automaticPush");
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
-        }
-
-        // a pending invoice as the program keeps it
-        static string invoice(string number, string supplier, string supplierCode, string glCode)
-        {
-            Dictionary<string, string> data = new Dictionary<string, string> {
-                { "purchaserOrderID", "1" }, { "purchaserQuoteNr", "Q" + number }, { "purchaserOrderNr", "PO" + number },
-                { "supplierInvoiceNr", "INV" + number }, { "supplierAccountName", supplier }, { "supplierAccountCode", supplierCode },
-                { "supplierAccountNumber", "" }, { "invoiceCostTotal", "100" }, { "invoiceItemCount", "1" }, { "glAccountCode", glCode },
-                { "purchaseOrderItemIDList", number }, { "purchaseOrderDate", "2026-12-05" }, { "lineDescn", "Front bumper " + number },
-                { "detail", "" }, { "supplierContactName", "" }, { "supplierAddress1", "" }, { "supplierAddress2", "" },
-                { "supplierAddress3", "" }, { "supplierState", "" }, { "supplierPostCode", "" }, { "supplierPhone", "" },
-                { "supplierFax", "" }, { "supplierEmail", "" }, { "customerType", "" }, { "supplierType", "" }
-            };
-            return JSON.encode(data);
         }
 
         static T control<T>(Form form, string name) where T : Control
@@ -101,7 +108,7 @@ namespace Tests
             string importMaps = Path.Combine(Path.GetDirectoryName(typeof(IxsaDexTests).Assembly.Location), "MoneyWorks", "MoneyWorks Custom Plug-Ins", "Import Maps");
             File.WriteAllText(Path.Combine(importMaps, "PCSupplierInvoiceNoTax.impo"), "");
             File.Delete(Path.Combine(importMaps, "PCSupplierInvoiceNoTax.imported"));
-            File.WriteAllLines(invoicesFile, new[] { invoice("2001", "Acme Parts", "ACME", "5000"), invoice("2002", "Acme Parts", "ACME", "5000") });
+            File.WriteAllLines(invoicesFile, new[] { PendingInvoice.json("2001", "Acme Parts", "ACME", "5000"), PendingInvoice.json("2002", "Acme Parts", "ACME", "5000") });
 
             MainWindow window = openMainWindow("2");
             CheckedListBox invoices = control<CheckedListBox>(window, "invoiceList");
@@ -122,7 +129,7 @@ namespace Tests
         [Fact]
         public void AssociationSavesTheCompanyAccountAndDepartmentOnTheSuppliersInvoices()
         {
-            File.WriteAllLines(invoicesFile, new[] { invoice("3001", "Zenith", "", ""), invoice("3002", "Zenith", "", ""), invoice("3003", "Acme", "ACME", "") });
+            File.WriteAllLines(invoicesFile, new[] { PendingInvoice.json("3001", "Zenith", "", ""), PendingInvoice.json("3002", "Zenith", "", ""), PendingInvoice.json("3003", "Acme", "ACME", "") });
 
             MainWindow window = openMainWindow("MYOBLive");
             control<TabControl>(window, "tabs").SelectedIndex = 1;
@@ -149,7 +156,7 @@ namespace Tests
         {
             Config.set("Application", "automaticPush", true);
             string partsPurchases = Program.createPackage("MYOBLive").pullAccounts(true).First(account => account.getName() == "Parts Purchases").getId();
-            File.WriteAllLines(invoicesFile, new[] { invoice("4001", "Zenith", zenithUid(), partsPurchases), invoice("4002", "Nobody", "", "") });
+            File.WriteAllLines(invoicesFile, new[] { PendingInvoice.json("4001", "Zenith", zenithUid(), partsPurchases), PendingInvoice.json("4002", "Nobody", "", "") });
 
             MainWindow window = openMainWindow("MYOBLive");
 

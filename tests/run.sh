@@ -14,6 +14,8 @@ trap "bash $PWD/tests/services.sh stop" EXIT
 # psqlodbc reaches the test PostgreSQL through libpq's settings; the QuotePlus data source is
 # defined in stubs/QuotePlus/odbc.ini
 export PGHOST=127.0.0.1 PGPORT=5433 ODBCINI="$PWD/stubs/QuotePlus/odbc.ini"
+# IxsaDex's packages build paths with backslashes
+export MONO_IOMAP=all
 
 # the folders that tests copy programs into
 rm -rf "${TMPDIR:-/tmp}/parts-tests"
