@@ -436,6 +436,30 @@ VALUES
 
         public bool push(Invoice invoice)
         {
+            apAccount = getAccountsPayableAccount();
+            gstAccount = getGSTAccount();
+            string sessionId = getSessionId();
+            string sysTrans = getCoaTransSysTrans();
+            string coaTwoSysTrans = getCoaTransTwoSysTrans();
+
+            writeSession(invoice, sessionId);
+            writeAPTrans(invoice, sysTrans, sessionId);
+            List<InvoiceLine> lines = invoice.getLines();
+            foreach (InvoiceLine line in lines)
+            {
+                writeCoaTransPart(invoice, sysTrans, sessionId, line);
+                writeCoaTrans2Part(invoice, coaTwoSysTrans, sessionId, line);
+                updateQuoteDetail(invoice, line);
+            }
+
+            // the first line gives the job and supplement numbers of the tax and summary rows
+            string tax = calculatePriceDifference(invoice);
+            writeCoaTransTax(invoice, sysTrans, sessionId, lines[0], tax);
+            writeCoaTrans2Tax(invoice, coaTwoSysTrans, sessionId, lines[0], tax);
+            writeCoaTrans2Summary(invoice, coaTwoSysTrans, sessionId, lines[0]);
+
+            updateAPMast(invoice);
+            updateCOAMast(invoice);
             return true;
         }
 
