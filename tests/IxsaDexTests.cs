@@ -38,8 +38,8 @@ namespace Tests
 
     public class IxsaDexTests : IDisposable
     {
-        // the stand-in company file of MYOBLive, and what it holds
-        static string companyFile = Path.Combine(Path.GetDirectoryName(typeof(IxsaDexTests).Assembly.Location), "MYOB", "98a69601-1204-562e-aa98-6f0c9f5117aa");
+        // the stand-in company file of MYOBLive
+        static string companyFile = Path.Combine(MyobTests.server, MyobTests.clearwater);
         string invoicesFile;
 
         public IxsaDexTests()
@@ -66,11 +66,6 @@ namespace Tests
             window.Show();
             Application.DoEvents();
             return window;
-        }
-
-        static string zenithUid()
-        {
-            return Program.createPackage("MYOBLive").pullCompanies(true).First(company => company.getName() == "Zenith Glass").getId();
         }
 
         [Fact]
@@ -105,7 +100,7 @@ namespace Tests
         [Fact]
         public void SendPushesTheCheckedInvoicesAndKeepsTheOthers()
         {
-            string importMaps = Path.Combine(Path.GetDirectoryName(typeof(IxsaDexTests).Assembly.Location), "MoneyWorks", "MoneyWorks Custom Plug-Ins", "Import Maps");
+            string importMaps = MoneyWorksTests.importMaps;
             File.WriteAllText(Path.Combine(importMaps, "PCSupplierInvoiceNoTax.impo"), "");
             File.Delete(Path.Combine(importMaps, "PCSupplierInvoiceNoTax.imported"));
             File.WriteAllLines(invoicesFile, new[] { PendingInvoice.json("2001", "Acme Parts", "ACME", "5000"), PendingInvoice.json("2002", "Acme Parts", "ACME", "5000") });
@@ -147,7 +142,7 @@ namespace Tests
             Assert.Empty(suppliers.Items);
             List<Invoice> saved = File.ReadAllLines(invoicesFile).Select(Invoice.getInvoice).ToList();
             string partsPurchases = ((IxsaDex.Packages.Account)control<ComboBox>(window, "accountBox").SelectedItem).getId();
-            Assert.Equal(new[] { zenithUid(), zenithUid(), "ACME" }, saved.Select(invoice => invoice.getSupplierAccountCode()));
+            Assert.Equal(new[] { MyobTests.zenithGlass, MyobTests.zenithGlass, "ACME" }, saved.Select(invoice => invoice.getSupplierAccountCode()));
             Assert.Equal(new[] { partsPurchases, partsPurchases, "" }, saved.Select(invoice => invoice.getGLAccountCode()));
         }
 
@@ -155,8 +150,7 @@ namespace Tests
         public void AutomaticPushSendsEveryAssociatedInvoiceWhenTheWindowOpens()
         {
             Config.set("Application", "automaticPush", true);
-            string partsPurchases = Program.createPackage("MYOBLive").pullAccounts(true).First(account => account.getName() == "Parts Purchases").getId();
-            File.WriteAllLines(invoicesFile, new[] { PendingInvoice.json("4001", "Zenith", zenithUid(), partsPurchases), PendingInvoice.json("4002", "Nobody", "", "") });
+            File.WriteAllLines(invoicesFile, new[] { PendingInvoice.json("4001", "Zenith", MyobTests.zenithGlass, MyobTests.partsPurchases), PendingInvoice.json("4002", "Nobody", "", "") });
 
             MainWindow window = openMainWindow("MYOBLive");
 

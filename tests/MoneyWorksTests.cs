@@ -12,7 +12,7 @@ namespace Tests
 {
     public class MoneyWorksTests : IDisposable
     {
-        static string importMaps = Path.Combine(Path.GetDirectoryName(typeof(MoneyWorksTests).Assembly.Location), "MoneyWorks", "MoneyWorks Custom Plug-Ins", "Import Maps");
+        internal static string importMaps = Path.Combine(Path.GetDirectoryName(typeof(MoneyWorksTests).Assembly.Location), "MoneyWorks", "MoneyWorks Custom Plug-Ins", "Import Maps");
         IPackage package = Program.createPackage(MoneyWorksPackage.id);
 
         public MoneyWorksTests()

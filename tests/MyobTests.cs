@@ -14,10 +14,10 @@ namespace Tests
     public class MyobTests : IDisposable
     {
         // the stand-in's company files and records
-        static string server = Path.Combine(Path.GetDirectoryName(typeof(MyobTests).Assembly.Location), "MYOB");
-        const string clearwater = "98a69601-1204-562e-aa98-6f0c9f5117aa", harbour = "a5f4fb07-72ae-5b77-b072-1aab0c3519f5";
-        const string gst = "fc864056-ccb5-5e53-b3fe-f663e2e89022", panel = "cc1dcf1d-c597-534d-86eb-ccaa72fa2e5f";
-        const string zenithGlass = "8d820d79-eaab-5abf-95b4-a3c52483abe2", partsPurchases = "42ee9237-8dd9-5e3a-baa2-3f54804f0221";
+        internal static string server = Path.Combine(Path.GetDirectoryName(typeof(MyobTests).Assembly.Location), "MYOB");
+        internal const string clearwater = "98a69601-1204-562e-aa98-6f0c9f5117aa", harbour = "a5f4fb07-72ae-5b77-b072-1aab0c3519f5";
+        internal const string gst = "fc864056-ccb5-5e53-b3fe-f663e2e89022", panel = "cc1dcf1d-c597-534d-86eb-ccaa72fa2e5f";
+        internal const string zenithGlass = "8d820d79-eaab-5abf-95b4-a3c52483abe2", partsPurchases = "42ee9237-8dd9-5e3a-baa2-3f54804f0221";
 
         public MyobTests()
         {

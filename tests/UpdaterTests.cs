@@ -16,11 +16,18 @@ namespace Tests
             return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(UpdaterTests).Assembly.Location), "../../..", folder, "bin/Debug"));
         }
 
+        // a new folder among those that tests/run.sh clears
+        static string newFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "parts-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
         static string copyOf(string from)
         {
-            string to = Path.Combine(Path.GetTempPath(), "parts-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            Process.Start("cp", "-a \"" + from + "\" \"" + to + "\"").WaitForExit();
+            string to = newFolder();
+            Process.Start("cp", "-a \"" + from + "/.\" \"" + to + "\"").WaitForExit();
             return to;
         }
 
@@ -165,8 +172,7 @@ namespace Tests
         [Fact]
         public void UpdateRefusesAFileWithABadMd5OrOutsideTheTempDirectory()
         {
-            string release = Path.Combine(Path.GetTempPath(), "parts-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(release);
+            string release = newFolder();
             File.WriteAllText(Path.Combine(release, "program.ver"), "2\n");
             Process standIn = Servers.startHttpStandIn(8095, "\"" + release + "\"");
             string temp = "updateTemp" + Guid.NewGuid().ToString("N");
