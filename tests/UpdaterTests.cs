@@ -140,6 +140,37 @@ namespace Tests
         }
 
         [Fact]
+        public void ServiceRunnerStopsItsKeptProgramBeforeRebuildingItsActionsAndEndsItOnKill()
+        {
+            string folder = copyOf(built("003_FennoTro/ServiceRunner"));
+            string pipe = Path.Combine(folder, "runner.pipe");
+            string cnf = Path.Combine(folder, "ServiceRunner.cnf");
+            // the kept program notes its start and end, and runs until "kill" is written to its pipe
+            File.WriteAllText(Path.Combine(folder, "keep.sh"), "#!/bin/sh\necho $$ >> started\nwhile [ \"$(cat \"$1\" 2> /dev/null)\" != kill ]; do sleep 0.2; done\nrm -f \"$1\"\necho $$ >> ended\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(folder, "keep.sh") + "\"").WaitForExit();
+            File.WriteAllText(cnf, "Application.program1=Keep\nKeep.exec=keep.sh\nKeep.keepRunning=1\n");
+            Func<string, int> lines = name => File.Exists(Path.Combine(folder, name)) ? File.ReadAllLines(Path.Combine(folder, name)).Length : 0;
+            try
+            {
+                Process runner = startMono(folder, "ServiceRunner.exe", "\"" + pipe + "\"");
+                new Pipe(pipe).write("start");
+                waitFor(() => lines("started") == 1, "the kept program");
+
+                File.AppendAllText(cnf, "Application.program2=Heartbeat\nHeartbeat.exec=heartbeat.sh\nHeartbeat.everyNSeconds=1\n");
+                waitFor(() => lines("started") == 2, "the kept program of the rebuilt actions");
+                Assert.Equal(1, lines("ended"));
+
+                new Pipe(pipe).write("kill");
+                Assert.True(runner.WaitForExit(30000));
+                Assert.Equal(2, lines("ended"));
+            }
+            finally
+            {
+                Process.Start("pkill", "-f \"" + folder + "\"").WaitForExit();
+            }
+        }
+
+        [Fact]
         public void ServiceRunnerWithoutAPipeStartsAndStopsByTheConsoleKeys()
         {
             ProcessStartInfo start = new ProcessStartInfo("script", "-qfec \"mono ServiceRunner.exe\" /dev/null");

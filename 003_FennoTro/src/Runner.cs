@@ -43,13 +43,18 @@ namespace FennoTro
         {
             Debug.writeLine("Stopping Runner.", ErrorLevel.Information);
             
+            stopActions();
+            
+            isActive = false;
+        }
+
+        protected void stopActions()
+        {
             foreach(BaseAction action in actions) 
             {
                 action.stop();
             }
             actions = new List<BaseAction>();
-            
-            isActive = false;
         }
 
         protected void patchConfig()
@@ -135,7 +140,7 @@ namespace FennoTro
         }
         protected bool setupActions()
         {
-            actions = new List<BaseAction>();
+            stopActions();
             Dictionary<String, String> programsList = Config.getDomainKeysStartingWith("Application", "program");
             
             Debug.writeLine("Found " + programsList.Count.ToString() + " Actions to Process.", ErrorLevel.Notice);
