@@ -93,6 +93,19 @@ namespace Tests
         }
 
         [Fact]
+        public void CronTriggersFiveFieldsOnceInEachMatchingMinuteAndSixFieldsInEachMatchingSecond()
+        {
+            Cron minutely = Cron.parse("* * * * *");
+            Cron everySecond = Cron.parse("* * * * * *");
+
+            Assert.True(minutely.isTriggered(new DateTime(2026, 12, 14, 9, 30, 20)));
+            Assert.False(minutely.isTriggered(new DateTime(2026, 12, 14, 9, 30, 21)));
+            Assert.True(minutely.isTriggered(new DateTime(2026, 12, 14, 9, 31, 0)));
+            Assert.True(everySecond.isTriggered(new DateTime(2026, 12, 14, 9, 30, 20)));
+            Assert.True(everySecond.isTriggered(new DateTime(2026, 12, 14, 9, 30, 21)));
+        }
+
+        [Fact]
         public void CronReadsListsRangesIntervalsAndSecondsAndTriggersOnceASecond()
         {
             Cron cron = Cron.parse("0,30 */6 1-10/5 * * 15");

@@ -14,6 +14,8 @@ namespace SyriRel
         protected System.Collections.Generic.List<int> dayOfWeek;
         protected System.Collections.Generic.List<int> seconds;
         private string lastAction = "";
+        // a five-field cron triggers once a minute, a six-field one once a second
+        private string triggerFormat = "yyyyMMddHHmmss";
 
         public Cron(string minutesString, string hoursString, string dayOfMonthString, string monthString, string dayOfWeekString)
         {
@@ -23,6 +25,7 @@ namespace SyriRel
             month = getNumberSet(0, 12, monthString);
             dayOfWeek = getNumberSet(0, 7, dayOfWeekString);
             seconds = getNumberSet(0, 59, "*");
+            triggerFormat = "yyyyMMddHHmm";
         }
 
         public Cron(string minutesString, string hoursString, string dayOfMonthString, string monthString, string dayOfWeekString, string secondsString)
@@ -73,12 +76,12 @@ namespace SyriRel
         /// <returns>Is it a match?</returns>
         public bool isTriggered(System.DateTime dt)
         {
-            string currentSecond = dt.ToString("yyyyMMddHHmmss");
+            string currentTrigger = dt.ToString(triggerFormat);
 
             // NOTE: This gets around possible race conditions and cron being called repeatedly.
-            if (currentSecond == lastAction) return false;
+            if (currentTrigger == lastAction) return false;
 
-            Debug.writeLine("Cron Test: " + currentSecond, ErrorLevel.Information);            
+            Debug.writeLine("Cron Test: " + currentTrigger, ErrorLevel.Information);            
 
             if (true &&
                 inSet(minutes, dt.Minute) &&
@@ -89,7 +92,7 @@ namespace SyriRel
                 inSet(seconds, dt.Second)
             )
             {
-                lastAction = currentSecond;
+                lastAction = currentTrigger;
                 return true;
             }
             return false;
