@@ -86,10 +86,24 @@ namespace Tests
         }
 
         // ends what a test left running in its folder
+        static void stopAll(string folder)
+        {
+            Process.Start("pkill", "-f \"" + folder + "\"").WaitForExit();
+        }
+
         static void stopAll(string folder, Process standIn)
         {
             standIn.Kill();
-            Process.Start("pkill", "-f \"" + folder + "\"").WaitForExit();
+            stopAll(folder);
+        }
+
+        // plays a program kept alive: runs until "kill" is written to the pipe it is given
+        const string untilKilled = "while [ \"$(cat \"$1\" 2> /dev/null)\" != kill ]; do sleep 0.2; done\nrm -f \"$1\"\n";
+
+        static void writeScript(string filename, string text)
+        {
+            File.WriteAllText(filename, "#!/bin/sh\n" + text);
+            Process.Start("chmod", "+x \"" + filename + "\"").WaitForExit();
         }
 
         [Fact]
@@ -120,8 +134,7 @@ namespace Tests
             string folder = copyOf(built("003_FennoTro/ServiceRunner"));
             string pipe = Path.Combine(folder, "runner.pipe");
             File.WriteAllText(Path.Combine(folder, "ServiceRunner.cnf"), "Application.program1=Heartbeat\nHeartbeat.exec=heartbeat.sh\nHeartbeat.everyNSeconds=1\n");
-            File.WriteAllText(Path.Combine(folder, "ConfigPatcher.exe"), "#!/bin/sh\ntouch patched\n");
-            Process.Start("chmod", "+x \"" + Path.Combine(folder, "ConfigPatcher.exe") + "\"").WaitForExit();
+            writeScript(Path.Combine(folder, "ConfigPatcher.exe"), "touch patched\n");
 
             Process runner = startMono(folder, "ServiceRunner.exe", "\"" + pipe + "\"");
             new Pipe(pipe).write("start");
@@ -145,9 +158,8 @@ namespace Tests
             string folder = copyOf(built("003_FennoTro/ServiceRunner"));
             string pipe = Path.Combine(folder, "runner.pipe");
             string cnf = Path.Combine(folder, "ServiceRunner.cnf");
-            // the kept program notes its start and end, and runs until "kill" is written to its pipe
-            File.WriteAllText(Path.Combine(folder, "keep.sh"), "#!/bin/sh\necho $$ >> started\nwhile [ \"$(cat \"$1\" 2> /dev/null)\" != kill ]; do sleep 0.2; done\nrm -f \"$1\"\necho $$ >> ended\n");
-            Process.Start("chmod", "+x \"" + Path.Combine(folder, "keep.sh") + "\"").WaitForExit();
+            // the kept program notes its start and end
+            writeScript(Path.Combine(folder, "keep.sh"), "echo $$ >> started\n" + untilKilled + "echo $$ >> ended\n");
             File.WriteAllText(cnf, "Application.program1=Keep\nKeep.exec=keep.sh\nKeep.keepRunning=1\n");
             Func<string, int> lines = name => File.Exists(Path.Combine(folder, name)) ? File.ReadAllLines(Path.Combine(folder, name)).Length : 0;
             try
@@ -166,7 +178,7 @@ namespace Tests
             }
             finally
             {
-                Process.Start("pkill", "-f \"" + folder + "\"").WaitForExit();
+                stopAll(folder);
             }
         }
 
@@ -236,10 +248,7 @@ namespace Tests
         [Fact]
         public void KeepAliveRelaunchesItsProgramAndStopsItThroughItsPipe()
         {
-            // plays the program kept alive: runs until "kill" is written to the pipe it is given
-            string helper = Config.path() + "keepalive.sh";
-            File.WriteAllText(helper, "#!/bin/sh\nwhile [ \"$(cat \"$1\" 2> /dev/null)\" != kill ]; do sleep 0.2; done\nrm -f \"$1\"\n");
-            Process.Start("chmod", "+x \"" + helper + "\"").WaitForExit();
+            writeScript(Config.path() + "keepalive.sh", untilKilled);
             WatchedKeepAlive action = new WatchedKeepAlive();
 
             Thread.Sleep(10200);
