@@ -50,7 +50,8 @@ namespace Tests
         {
             string folder = copyOf(built("001_AutoUpdater"));
             string release = copyOf(Path.Combine(folder, "programs"));
-            foreach (string cnf in Directory.GetFiles(release, "*.cnf")) File.Delete(cnf);
+            // the release ships .cnf files of its own, which the update must not take
+            foreach (string cnf in Directory.GetFiles(release, "*.cnf")) File.AppendAllText(cnf, "Application.program2=Released\n");
             File.WriteAllText(Path.Combine(release, "ServiceRunner.ver"), version + "\n");
             File.AppendAllText(Path.Combine(folder, "AutoUpdater.cnf"), "Application.updateUrl=http://127.0.0.1:" + port + "/\nApplication.sleepInterval=300\nUpdate.sleepInterval=500\nDebug.stream=64\nDebug.errorLevel=31\n");
             File.AppendAllText(Path.Combine(folder, "programs", "ServiceRunner.cnf"), "Debug.stream=64\n");
@@ -213,10 +214,12 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateRefusesAFileWithABadMd5OrOutsideTheTempDirectory()
+        public void UpdateWritesAFileIntoItsFolderInTheTempDirectoryAndRefusesABadMd5OrAPathOutside()
         {
             string release = newFolder();
             File.WriteAllText(Path.Combine(release, "program.ver"), "2\n");
+            Directory.CreateDirectory(Path.Combine(release, "sub"));
+            File.WriteAllText(Path.Combine(release, "sub", "program.ver"), "2\n");
             Process standIn = Servers.startHttpStandIn(8095, "\"" + release + "\"");
             string temp = "updateTemp" + Guid.NewGuid().ToString("N");
             Config.set("Application", "updateUrl", "http://127.0.0.1:8095/");
@@ -231,6 +234,8 @@ namespace Tests
                 Assert.False(File.Exists(Path.Combine(Config.path(), "outside.ver")));
                 Assert.True(update.download("program.ver", SyriRel.MD5.getMD5Hash("2\n")));
                 Assert.Equal("2\n", File.ReadAllText(Path.Combine(Config.path(), temp, "program.ver")));
+                Assert.True(update.download("sub/program.ver", SyriRel.MD5.getMD5Hash("2\n")));
+                Assert.Equal("2\n", File.ReadAllText(Path.Combine(Config.path(), temp, "sub", "program.ver")));
             }
             finally
             {

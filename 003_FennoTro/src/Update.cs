@@ -230,6 +230,7 @@ namespace FennoTro
       try
       {
         checkTempDirectory();
+        fi.Directory.Create();
         BinaryWriter sr = new BinaryWriter(new FileStream(filePath, FileMode.Create));
         sr.Write(data2);
         sr.Close();
@@ -313,7 +314,7 @@ namespace FennoTro
         List<FileInfo> configFiles = root.GetFiles("*.cnf").ToList();
         foreach (FileInfo file in configFiles)
         {
-          file.CopyTo(tempdir + Path.DirectorySeparatorChar + file.Name);
+          file.CopyTo(tempdir + Path.DirectorySeparatorChar + file.Name, true);
         }
       }
       catch (Exception e)
@@ -385,9 +386,9 @@ namespace FennoTro
 
     public void process()
     {
-      try
+      do
       {
-        do
+        try
         {
           Config.read();
 
@@ -408,25 +409,30 @@ namespace FennoTro
               if (launcher != null)
                 launcher.stopProcess();   
 
-              swapEVVOVANVersion();
-
-              if (launcher != null)
-                launcher.startProcess(true);
+              try
+              {
+                swapEVVOVANVersion();
+              }
+              finally
+              {
+                if (launcher != null)
+                  launcher.startProcess(true);
+              }
             }
 
           }
 
           hasRunOneCycle = true;
+        }
+        catch (Exception e)
+        {
+          Debug.writeLine("Update process has failed: " + e.ToString(), ErrorLevel.Error);
+        }
 
-          //Sleep
-          System.Threading.Thread.Sleep(Config.get("Update","sleepInterval", sleepInterval));     
+        //Sleep
+        System.Threading.Thread.Sleep(Config.get("Update","sleepInterval", sleepInterval));     
 
-        } while (isActive);
-      }
-      catch (Exception e)
-      {
-        Debug.writeLine("Update process has failed: " + e.ToString(), ErrorLevel.Error);
-      }
+      } while (isActive);
     }
 
 
