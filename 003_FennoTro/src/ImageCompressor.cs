@@ -68,6 +68,7 @@ namespace FennoTro
 
       Image i = compressImageToImage(fileInfo);
       string b64EncodedImage = stringEncodeImage(i);
+      i.Dispose();
       return b64EncodedImage;
     }
     
@@ -86,6 +87,8 @@ namespace FennoTro
       Debug.writeLine("Umcompressed Image File Size: " + fileInfo.Length/1024 + "KByte", ErrorLevel.Information);
       
       Image iResized = resizeImage(image);
+      if (iResized != image)
+        image.Dispose();
       
       return iResized;
     }
