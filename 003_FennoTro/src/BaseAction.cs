@@ -47,6 +47,9 @@ namespace FennoTro
     {      
       if (process != null && !process.HasExited)
         return;
+      if (process != null)
+        process.Dispose();
+      process = null;
 
       ProcessStartInfo info = new ProcessStartInfo(executable);
       Debug.writeLine("Launching process '" + executable + "'");

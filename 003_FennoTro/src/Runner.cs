@@ -73,9 +73,9 @@ namespace FennoTro
                 Process process = Process.Start(startInfo);
                 process.WaitForExit();
 
-            } catch (Exception)
+            } catch (Exception e)
             {
-
+                Debug.writeLine("Failed patching config: " + e.ToString(), ErrorLevel.Error);
             }
         }
         
