@@ -47,6 +47,8 @@ namespace Tests
             string written = Path.GetTempFileName();
             Config.write(written);
             Assert.Equal(contents, File.ReadAllText(written));
+            Assert.False(Config.write("/nowhere/missing.cnf"));
+            Assert.Empty(new ConfigInstance("unread").getDomain("Client"));
         }
 
         [Fact]
@@ -109,17 +111,24 @@ namespace Tests
         public void CronReadsListsRangesIntervalsAndSecondsAndTriggersOnceASecond()
         {
             Cron cron = Cron.parse("0,30 */6 1-10/5 * * 15");
-            DateTime match = new DateTime(2026, 12, 5, 12, 30, 15);
+            DateTime match = new DateTime(2026, 12, 6, 12, 30, 15);
 
             Assert.True(cron.isTriggered(match));
             Assert.False(cron.isTriggered(match));
-            Assert.False(cron.isTriggered(new DateTime(2026, 12, 5, 12, 15, 15)));
-            Assert.False(cron.isTriggered(new DateTime(2026, 12, 5, 13, 0, 15)));
-            Assert.False(cron.isTriggered(new DateTime(2026, 12, 6, 12, 0, 15)));
-            Assert.False(cron.isTriggered(new DateTime(2026, 12, 15, 12, 0, 15)));
-            Assert.False(cron.isTriggered(new DateTime(2026, 12, 10, 18, 0, 16)));
-            Assert.True(cron.isTriggered(new DateTime(2026, 12, 10, 18, 0, 15)));
+            Assert.False(cron.isTriggered(new DateTime(2026, 12, 6, 12, 15, 15)));
+            Assert.False(cron.isTriggered(new DateTime(2026, 12, 6, 13, 0, 15)));
+            Assert.False(cron.isTriggered(new DateTime(2026, 12, 5, 12, 0, 15)));
+            Assert.False(cron.isTriggered(new DateTime(2026, 12, 11, 12, 0, 15)));
+            Assert.False(cron.isTriggered(new DateTime(2026, 12, 1, 18, 0, 16)));
+            Assert.True(cron.isTriggered(new DateTime(2026, 12, 1, 18, 0, 15)));
             Assert.Null(Cron.parse("* * *"));
+
+            // steps of * count from the field's first day and month; 7 is Sunday as 0 is
+            Cron oddMonths = Cron.parse("0 0 */10 */2 *");
+            Assert.True(oddMonths.isTriggered(new DateTime(2026, 11, 21, 0, 0, 0)));
+            Assert.False(oddMonths.isTriggered(new DateTime(2026, 12, 21, 0, 0, 0)));
+            Assert.False(oddMonths.isTriggered(new DateTime(2026, 11, 20, 0, 0, 0)));
+            Assert.True(Cron.parse("0 0 * * 7").isTriggered(new DateTime(2026, 12, 13, 0, 0, 0)));
         }
 
         [Fact]
@@ -198,7 +207,8 @@ namespace Tests
 
             Assert.Equal(abc, SyriRel.MD5.getMD5Hash("abc"));
             Assert.Equal(abc, SyriRel.MD5.getMD5Hash(new byte[] { 97, 98, 99 }));
-            Assert.Equal(abc, SyriRel.MD5.getMD5HashOfFile(temporaryFile("abc")));
+            string file = temporaryFile("abc");
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read)) Assert.Equal(abc, SyriRel.MD5.getMD5HashOfFile(file));
             Assert.Equal("", SyriRel.MD5.getMD5HashOfFile("/nowhere/missing.file"));
         }
 
@@ -258,10 +268,36 @@ namespace Tests
 
             Assert.Equal("POST a=1 b=2,Client.type=tester", Network.post("http://127.0.0.1:8097/?a=1", new Dictionary<string, string> { { "b", "2" } }));
             Assert.Equal("GET c=3 ", new WebClient().DownloadString("http://127.0.0.1:8097/?c=3"));
+            Assert.Equal("POST  q=a&b c=d+é,Client.type=tester", Network.post("http://127.0.0.1:8097/", new Dictionary<string, string> { { "q", "a&b c=d+é" } }));
 
             server.stopServerThread();
             Assert.False(server.running);
             Assert.Equal("POST  Client.type=tester", requests.Last());
+        }
+
+        [Fact]
+        public void NetworkServerKeepsAnsweringAfterARepeatedKeyAFlagAndAFailingRequest()
+        {
+            Config.set("Server", "port", 8098);
+            WatchedServer server = new WatchedServer();
+            server.requestProcessor = (string method, Uri url, Dictionary<string, string> getParams, Dictionary<string, string> postParams, ref StreamWriter response) =>
+            {
+                if (getParams.ContainsKey("fail")) throw new Exception("failing request");
+                response.Write(string.Join(",", getParams.Concat(postParams).Select(p => p.Key + "=" + p.Value)));
+            };
+            server.startServerThread();
+            Thread.Sleep(500);
+            try
+            {
+                Assert.Equal("a=2", new WebClient().UploadString("http://127.0.0.1:8098/", "a=1&a=2"));
+                Assert.Equal("b=1", new WebClient().DownloadString("http://127.0.0.1:8098/?flag&b=1"));
+                Assert.Throws<WebException>(() => new WebClient().DownloadString("http://127.0.0.1:8098/?fail=1"));
+                Assert.Equal("c=1", new WebClient().DownloadString("http://127.0.0.1:8098/?c=1"));
+            }
+            finally
+            {
+                server.stopServerThread();
+            }
         }
 
         [Fact]
@@ -281,10 +317,16 @@ namespace Tests
             Assert.True(File.Exists(mutexFile));
             File.Delete(mutexFile);
             first.release();
+
+            bool ownsAfterRelease = false;
+            Thread third = new Thread(() => ownsAfterRelease = new SyriRel.Mutex(name).singleProgramOwnershipCheck(true));
+            third.Start();
+            third.Join();
+            Assert.True(ownsAfterRelease);
         }
 
         [Fact]
-        public void StorageFindExactListsFoldersWhosePathEndsWithTheNameWithoutFollowingLinks()
+        public void StorageFindExactListsFoldersOfExactlyTheNameWithoutFollowingLinks()
         {
             string root = Storage.getTemporaryDirectory();
             Assert.True(Directory.Exists(root));
@@ -295,7 +337,7 @@ namespace Tests
             List<string> found = Storage.findExact(root, "plug-ins\\");
             found.Sort(StringComparer.Ordinal);
 
-            Assert.Equal(new[] { root + "\\a\\Plug-Ins", root + "\\b\\c\\plug-ins", root + "\\d\\MyPlug-Ins" }, found);
+            Assert.Equal(new[] { root + "\\a\\Plug-Ins", root + "\\b\\c\\plug-ins" }, found);
             Assert.Contains("/", Storage.getDriveList());
             Assert.False(Storage.setEveryoneAccess(root));
         }
@@ -381,6 +423,10 @@ namespace Tests
             }
 
             Assert.Equal("Error|Network|over the net\n", File.ReadAllText("logging-server.log"));
+
+            // with the server gone the failed post is logged, not posted again and again
+            loggingServer.WaitForExit();
+            Debug.write("unheard", ErrorLevel.Error, ErrorType.Network);
         }
     }
 }

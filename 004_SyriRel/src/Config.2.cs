@@ -282,7 +282,7 @@ namespace SyriRel
         /// <returns>A Dictionary[key, value] in the domain, returns an empty dictionary if the domain doesn't exist</returns>
         public System.Collections.Generic.Dictionary<string, System.String> getDomain(System.String domain)
         {
-            if (config.ContainsKey(domain))
+            if (config != null && config.ContainsKey(domain))
             {
                 return config[domain];
             }
@@ -432,13 +432,13 @@ namespace SyriRel
                 oldConfig = config;
                 config = null;
 
-                md5 = newMd5;
-
-                System.IO.StreamReader file = new System.IO.StreamReader(new System.IO.FileStream(configFilename, System.IO.FileMode.Open));//configFile
+                System.IO.StreamReader file = new System.IO.StreamReader(new System.IO.FileStream(configFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read));//configFile
                 Debug.writeLine("Reading Config File " + configFilename);
                 while (!file.EndOfStream) parseConfigLine(file.ReadLine());
 
                 file.Close();
+
+                md5 = newMd5;
 
             }
             catch (System.IO.FileNotFoundException e)
@@ -506,7 +506,7 @@ namespace SyriRel
             }
             catch
             {
-
+                return false;
             }
             finally
             {

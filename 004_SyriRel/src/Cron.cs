@@ -21,8 +21,8 @@ namespace SyriRel
         {
             minutes = getNumberSet(0, 59, minutesString);
             hours = getNumberSet(0, 23, hoursString);
-            dayOfMonth = getNumberSet(0, 31, dayOfMonthString);
-            month = getNumberSet(0, 12, monthString);
+            dayOfMonth = getNumberSet(1, 31, dayOfMonthString);
+            month = getNumberSet(1, 12, monthString);
             dayOfWeek = getNumberSet(0, 7, dayOfWeekString);
             seconds = getNumberSet(0, 59, "*");
             triggerFormat = "yyyyMMddHHmm";
@@ -32,8 +32,8 @@ namespace SyriRel
         {
             minutes = getNumberSet(0, 59, minutesString);
             hours = getNumberSet(0, 23, hoursString);
-            dayOfMonth = getNumberSet(0, 31, dayOfMonthString);
-            month = getNumberSet(0, 12, monthString);
+            dayOfMonth = getNumberSet(1, 31, dayOfMonthString);
+            month = getNumberSet(1, 12, monthString);
             dayOfWeek = getNumberSet(0, 7, dayOfWeekString);
             seconds = getNumberSet(0, 59, secondsString);
         }
@@ -88,7 +88,7 @@ namespace SyriRel
                 inSet(hours, dt.Hour) &&
                 inSet(dayOfMonth, dt.Day) &&
                 inSet(month, dt.Month) &&
-                inSet(dayOfWeek, convertDayOfWeek(dt)) &&
+                (inSet(dayOfWeek, convertDayOfWeek(dt)) || (dt.DayOfWeek == System.DayOfWeek.Sunday && inSet(dayOfWeek, 7))) &&
                 inSet(seconds, dt.Second)
             )
             {
@@ -150,7 +150,7 @@ namespace SyriRel
                     {
                         if (hasInterval)
                         {
-                            if (i % intervalValue == 0) final.Add(i);
+                            if ((i - _min) % intervalValue == 0) final.Add(i);
                         }
                         else
                         {
@@ -162,7 +162,7 @@ namespace SyriRel
                 {
                     for(int i = min; i <= max; i++)
                     {
-                        if (i % intervalValue == 0) final.Add(i);
+                        if ((i - min) % intervalValue == 0) final.Add(i);
                     }
                 }
                 else

@@ -22,6 +22,8 @@ namespace SyriRel
         public static int debugStream = 4;          // Defines what debug techniques should be used when a debug method is called and it has the correct error level
         protected static string memoryLog = "";     // Saves debug messages to memory
         protected static int maxErrorCount = 5;     // The maximum amount of duplicate errors before communicating with the parentLoggingServer is stopped
+        [ThreadStatic]
+        protected static bool sendingToLoggingServer; // Set while this thread posts to the logging server, so a failed post is not posted again
 
         public static void setup()
         {
@@ -192,8 +194,8 @@ namespace SyriRel
                 );
 
                 // Successful transmission, set the status to successful
-                string query = "update logging set status = 1 where logID_PK = " + messageDic["logID_FK"] + ";";
-                insertToLogging(query);                
+                string query = "update communication set status = 1 where communicationID_PK = ?;";
+                insertToLogging(query, messageDic["communicationID_PK"]);
             }
 
         }
@@ -299,8 +301,8 @@ namespace SyriRel
             string logId = writeToLogDatabase(message, level, type, ex);
 
             // Add to queue that needs to be sent
-            string messageQuery = "insert into communication (messageID_PK, logID_FK, status) values (null, " + logId + ",0);";
-            string messageId = insertToLogging(messageQuery);
+            string messageQuery = "insert into communication (communicationID_PK, logID_FK, status) values (null, ?, 0);";
+            string messageId = insertToLogging(messageQuery, logId);
 
             sendCommunicationToServer();
             return messageId;
@@ -319,6 +321,9 @@ namespace SyriRel
 
         protected static void sendToLoggingServer(string message, string level, string type, string fileName, string lineNumber, string exceptionMethod, string escapedExceptionString)
         {
+            if (sendingToLoggingServer) return;
+            sendingToLoggingServer = true;
+
             // Attempt to send it to the logging service
             try
             {
@@ -338,6 +343,10 @@ namespace SyriRel
             } catch (Exception)
             {
 
+            }
+            finally
+            {
+                sendingToLoggingServer = false;
             }
 
         }
@@ -484,6 +493,9 @@ namespace SyriRel
             cmd.CommandText = query;
             addParameters(cmd, values);
             int id = cmd.ExecuteNonQuery();
+            cmd.CommandText = "SELECT @@IDENTITY";
+            cmd.Parameters.Clear();
+            id = Convert.ToInt32(cmd.ExecuteScalar());
             conn.Close();
 
             return id.ToString();

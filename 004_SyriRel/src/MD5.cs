@@ -39,7 +39,7 @@ namespace SyriRel
             {
                 // Read file data
                 List<byte> data             = new List<byte>();
-                System.IO.BinaryReader br   = new BinaryReader(new FileStream(path, FileMode.Open));
+                System.IO.BinaryReader br   = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
                 int readData                = 0;
                 do
                 {

@@ -155,7 +155,7 @@ namespace SyriRel
             return true;
         }
 
-        public bool isInUse() { return !mutex.WaitOne(0, false); }
+        public bool isInUse() { if (!mutex.WaitOne(0, false)) return true; mutex.ReleaseMutex(); return false; }
         public void grab()    { mutex.WaitOne(); }
         public void release() { mutex.ReleaseMutex(); }
     }

@@ -36,7 +36,7 @@ namespace SyriRel
 
                 List<String> values = new List<string>();
                 foreach(String key in arguments.Keys){
-                    values.Add( key + "=" + arguments[key] );
+                    values.Add( System.Net.WebUtility.UrlEncode(key) + "=" + System.Net.WebUtility.UrlEncode(arguments[key]) );
                 }
 
                 byte[] data = Encoding.UTF8.GetBytes(String.Join("&", values.ToArray()));

@@ -56,6 +56,7 @@ namespace SyriRel
             Debug.writeLine("Get Params: " + context.Request.QueryString.Count, ErrorLevel.Information, ErrorType.Network);
             foreach (String key in context.Request.QueryString)
             {
+                if (key == null) continue; // a flag without '=' has no key
                 Debug.writeLine("GET "+i+": " + key + " = " + context.Request.QueryString[key], ErrorLevel.Information, ErrorType.Network);
                 parameters.Add(key, context.Request.QueryString[key]);
                 i++;
@@ -83,14 +84,14 @@ namespace SyriRel
             int i = 1;
             foreach (String pair in sectors)
             {
-                String[] component = pair.Split('=');
+                String[] component = pair.Split(new char[] { '=' }, 2);
                 if (component.Length != 2)
                 {
                     Debug.writeLine("Failed Parsing Param: " + pair, ErrorLevel.Error, ErrorType.Network);
                     return parameters;
                 }
 
-                parameters.Add(component[0], component[1]);
+                parameters[WebUtility.UrlDecode(component[0])] = WebUtility.UrlDecode(component[1]);
                 Debug.writeLine("Post " + i + ": " + component[0] + " = " + component[1], ErrorLevel.Information);
                 i++;
             }
@@ -118,22 +119,31 @@ namespace SyriRel
             {
                 HttpListenerContext context = httpListener.GetContext();
 
-                Debug.writeLine(context.Request.HttpMethod + ": "
-                    + context.Request.Url.ToString()
-                    , ErrorLevel.Information);
-
-                if (requestProcessor != null)
+                try
                 {
-                    Dictionary<String, String> getParams = getGetParameters(context);
-                    Dictionary<String, String> postParams = getPostParameters(context);
+                    Debug.writeLine(context.Request.HttpMethod + ": "
+                        + context.Request.Url.ToString()
+                        , ErrorLevel.Information);
 
-                    StreamWriter response = new StreamWriter(context.Response.OutputStream, System.Text.Encoding.UTF8);
-                    requestProcessor(context.Request.HttpMethod, context.Request.Url, getParams, postParams, ref response);
-                    response.Close();
+                    if (requestProcessor != null)
+                    {
+                        Dictionary<String, String> getParams = getGetParameters(context);
+                        Dictionary<String, String> postParams = getPostParameters(context);
+
+                        StreamWriter response = new StreamWriter(context.Response.OutputStream, System.Text.Encoding.UTF8);
+                        requestProcessor(context.Request.HttpMethod, context.Request.Url, getParams, postParams, ref response);
+                        response.Close();
+                    }
+                    else
+                    {
+                        context.Response.OutputStream.Close();
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    context.Response.OutputStream.Close();
+                    Debug.writeLine("Failed processing request", ErrorLevel.Error, ErrorType.Network, e);
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
                 }
             }
         }

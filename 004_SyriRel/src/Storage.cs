@@ -68,7 +68,7 @@ namespace SyriRel{
 
             if (name.EndsWith("\\")) name = name.Substring(0, name.Length - 1);
             foreach (String check in result){
-                if (check.EndsWith(name, StringComparison.InvariantCultureIgnoreCase)) newStrList.Add(check);
+                if (check.EndsWith("\\" + name, StringComparison.InvariantCultureIgnoreCase) || check.EndsWith("/" + name, StringComparison.InvariantCultureIgnoreCase)) newStrList.Add(check);
             }
             return newStrList;
         }

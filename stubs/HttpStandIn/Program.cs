@@ -2,7 +2,7 @@
 // the database relay of FennoTro.Database, the update server of FennoTro.Update, which serves
 // the release in the folder named by the second argument, and the logging server of SyriRel.Debug,
 // which appends each message to logging-server.log in the working directory. It listens on
-// 127.0.0.1 only and reads the posted values as Network.post sends them, without URL decoding.
+// 127.0.0.1 only and reads the posted values as Network.post sends them, URL encoded.
 //
 //   mono HttpStandIn.exe <port> [release folder]
 using System;
@@ -50,7 +50,7 @@ namespace HttpStandIn
             }
         }
 
-        // the body is key=value pairs joined by '&', as sent
+        // the body is URL-encoded key=value pairs joined by '&', as sent
         static Dictionary<string, string> readValues(HttpListenerRequest request)
         {
             Dictionary<string, string> values = new Dictionary<string, string>();
@@ -58,7 +58,7 @@ namespace HttpStandIn
             foreach (string pair in body.Split('&'))
             {
                 int equals = pair.IndexOf('=');
-                if (equals > 0) values[pair.Substring(0, equals)] = pair.Substring(equals + 1);
+                if (equals > 0) values[WebUtility.UrlDecode(pair.Substring(0, equals))] = WebUtility.UrlDecode(pair.Substring(equals + 1));
             }
             return values;
         }
