@@ -42,6 +42,24 @@ namespace Tests
         }
 
         [Fact]
+        public void MysqlReleasesItsConnectionWhenAQueryOrACallbackFails()
+        {
+            MysqlDatabase database = fruitTable("apple", "pear");
+            Func<int> connected = () => int.Parse(database.select("SHOW STATUS LIKE 'Threads_connected'")[0]["Value"]);
+            int before = connected();
+
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Throws<Exception>(() => database.select("SELECT nothing FROM fruit"));
+                Assert.Throws<Exception>(() => database.update("UPDATE fruit SET nothing = 1"));
+                Assert.Throws<Exception>(() => database.selectIncremental("SELECT name FROM fruit", (row, arguments) => { throw new Exception("callback"); }, null));
+                Assert.Throws<Exception>(() => database.selectIncremental("SELECT name FROM fruit", 1, (rows, arguments) => { throw new Exception("callback"); }, null));
+            }
+
+            Assert.Equal(before, connected());
+        }
+
+        [Fact]
         public void MysqlSelectIncrementalCallsBackForEachRow()
         {
             MysqlDatabase database = fruitTable("apple", "pear", "plum");

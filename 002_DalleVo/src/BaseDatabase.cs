@@ -128,6 +128,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query, SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
 
@@ -178,6 +179,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query, SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
         }
@@ -242,6 +244,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query, SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
         }
@@ -269,6 +272,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query, SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
 

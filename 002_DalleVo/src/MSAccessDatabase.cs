@@ -204,6 +204,7 @@ namespace DalleVo
             // NUMERIC_SCALE
 
             DataTable schemaTable = connection.GetSchema("Columns");
+            connection.Close();
             //
             // since this is numerical there is no documentation.
             int TABLE_NAME = -1;
@@ -299,6 +300,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query, SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
 

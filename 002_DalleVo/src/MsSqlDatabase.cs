@@ -122,6 +122,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query, SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
 

@@ -140,7 +140,7 @@ namespace DalleVo
             foreach (Object argument in arguments)
             {
                 // only clean strings
-                if (argument.GetType() == typeof(string))
+                if (argument != null && argument.GetType() == typeof(string))
                 {
                     string text = (string)argument;
                     string escapedText = text.Replace("\\", "\\\\");
@@ -189,6 +189,7 @@ namespace DalleVo
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query + "' ", SyriRel.ErrorLevel.Error, SyriRel.ErrorType.Database, ex);
+                dbcon.Close();
                 throw new Exception("Failed Executing query: " + ex.ToString());
             }
 
