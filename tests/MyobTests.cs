@@ -29,6 +29,8 @@ namespace Tests
             Config.remove("MyobLive", "category");
             Config.remove("MyobLiveLocal", "category");
             Config.remove("MyobLiveLocal", "companyFileId");
+            Config.remove("MyobLive", "companyFileIndex");
+            Config.remove("MyobLiveLocal", "companyFileIndex");
         }
 
         static MiscellaneousBill[] bills()
@@ -49,8 +51,14 @@ namespace Tests
         }
 
         [Fact]
-        public void LocalConstructionChoosesTheConfiguredCompanyFileAndFailsOnNone()
+        public void ConstructionChoosesTheConfiguredCompanyFileAndFailsOnNone()
         {
+            Config.set("MyobLive", "companyFileIndex", 1);
+            Assert.Equal(new[] { "Workshop" }, Program.createPackage(MYOBLivePackage.id).pullDepartments(true).Select(department => department.getName()));
+            Config.set("MyobLiveLocal", "companyFileIndex", 1);
+            Assert.Equal(new[] { "Workshop" }, Program.createPackage(MYOBLiveLocalPackage.id).pullDepartments(true).Select(department => department.getName()));
+            Config.remove("MyobLiveLocal", "companyFileIndex");
+
             Config.set("MyobLiveLocal", "companyFileId", harbour);
             Assert.Equal(new[] { "Workshop" }, Program.createPackage(MYOBLiveLocalPackage.id).pullDepartments(true).Select(department => department.getName()));
 

@@ -73,7 +73,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnUnknownCreditorGetsPcUnkAndTheTaxIsThePriceDifference()
+        public void AnUnknownCreditorGetsPcUnkTheTaxIsThePriceDifferenceAndALineKeepsEveryField()
         {
             Assert.Equal("5000", new Invoice(quoteInvoice()).getCOACode("ACME"));
             Assert.Equal("PC_UNK", new Invoice(quoteInvoice()).getCOACode("NEWCO"));
@@ -83,6 +83,10 @@ namespace Tests
             taxed["invoiceCostTotalIncGSTModifiedValue"] = "450";
             Assert.Equal("50", ((QuotePlusPackage)package).calculatePriceDifference(new Invoice(taxed)));
             Assert.Equal(2, new Invoice(taxed).getLines().Count);
+
+            InvoiceLine line = new InvoiceLine("lineno=9001^^descn=Bolt M8=10 pcs^^note");
+            Assert.Equal("Bolt M8=10 pcs", line.getDescription());
+            Assert.Equal("", line["note"]);
         }
     }
 }

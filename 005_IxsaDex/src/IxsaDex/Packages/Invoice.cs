@@ -250,7 +250,7 @@ namespace IxsaDex.Packages
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return purchaseOrderItemIDList == null ? 0 : purchaseOrderItemIDList.GetHashCode();
         }
         public static Invoice getInvoice(string jsonData)
         {

@@ -19,8 +19,8 @@ namespace IxsaDex.Packages
 
             foreach (string line in lineData)
             {
-                string[] cData = line.Split('=');
-                values.Add(cData[0], cData[1]);
+                string[] cData = line.Split(new char[] { '=' }, 2);
+                values.Add(cData[0], cData.Length > 1 ? cData[1] : "");
             }
         }
 

@@ -299,8 +299,8 @@ namespace IxsaDex.Packages
         
         /// <summary>
         /// Chooses the company file for every operation. It asks the server for the full file list
-        /// on each call. An empty companyFileId setting picks the first file; otherwise the file
-        /// whose Id text equals the setting is used.
+        /// on each call. An empty companyFileId setting picks the file at companyFileIndex; otherwise
+        /// the file whose Id text equals the setting is used.
         /// </summary>
         protected MYOB.AccountRight.SDK.Contracts.CompanyFile openCompanyFile()
         {
@@ -323,8 +323,8 @@ namespace IxsaDex.Packages
             String companyFileId = Config.get("MyobLiveLocal", "companyFileId", "");
             if (companyFileId == "") 
             {
-                // If the server lists no files, indexing the empty array throws.
-                return companyFiles[0];
+                // An index past the files the server lists throws.
+                return companyFiles[companyFileIndex];
             }
             else 
             {

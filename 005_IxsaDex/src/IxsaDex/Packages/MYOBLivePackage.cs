@@ -66,7 +66,7 @@ namespace IxsaDex.Packages {
 
         protected void setupTaxCodes() {
             taxCodes = new Dictionary<string, Guid>();
-            var companyFile = openCompanyFile(0);
+            var companyFile = openCompanyFile(companyFileIndex);
             TaxCodeService service = new TaxCodeService(apiConfig, null, apiKeystore);
             // With these arguments the filter is "$top=1". One item is enough, since only the
             // collection's Count is used, to size the pages.
@@ -90,7 +90,7 @@ namespace IxsaDex.Packages {
 
         protected void setupCategories() {
             categories = new Dictionary<string, Guid>();
-            var companyFile = openCompanyFile(0);
+            var companyFile = openCompanyFile(companyFileIndex);
             CategoryService service = new CategoryService(apiConfig, null, apiKeystore);
             string filter = string.Format("$top={1}", 0, 1);
             PagedCollection<Category> collection = service.GetRange(companyFile, filter, apiCompanyFileCredentials);
@@ -127,7 +127,7 @@ namespace IxsaDex.Packages {
 		/// exceptions.
 		/// </summary>
 		public bool push(Invoice invoice) {
-			CompanyFile companyFile = openCompanyFile(0);
+			CompanyFile companyFile = openCompanyFile(companyFileIndex);
 
             // line items (should just be 1 from what I can tell)
             List<MiscellaneousBillLine> lines = new List<MiscellaneousBillLine>();
@@ -239,9 +239,8 @@ namespace IxsaDex.Packages {
 		}
 
 		/// <summary>
-		/// The index used is the argument, not the field of the same name. An index past the end of
-		/// the returned files throws IndexOutOfRangeException. The file list is fetched again on
-		/// every call.
+		/// Callers pass the companyFileIndex setting. An index past the end of the returned files
+		/// throws IndexOutOfRangeException. The file list is fetched again on every call.
 		/// </summary>
 		protected CompanyFile openCompanyFile(int companyFileIndex) {
 			openConnection();
@@ -265,7 +264,7 @@ namespace IxsaDex.Packages {
 		public List<Company> pullCompanies(bool filtered) {
 			List<Company> companies = new List<Company>();
 
-			var companyFile = openCompanyFile(0);
+			var companyFile = openCompanyFile(companyFileIndex);
 			SupplierService supplierService = new SupplierService(apiConfig, null, apiKeystore);
 			string filter = string.Format("$top={1}", 0, 1);
 			PagedCollection<Supplier> collection = supplierService.GetRange(companyFile, filter, apiCompanyFileCredentials);
@@ -304,7 +303,7 @@ namespace IxsaDex.Packages {
 		public List<Account> pullAccounts(bool filtered) {
 			List<Account> accounts = new List<Account>();
 
-			var companyFile = openCompanyFile(0);
+			var companyFile = openCompanyFile(companyFileIndex);
 			AccountService service = new AccountService(apiConfig, null, apiKeystore);
 			string filter = string.Format("$top={1}", 0, 1);
 			PagedCollection<MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Account> collection = service.GetRange(companyFile, filter, apiCompanyFileCredentials);

@@ -62,7 +62,7 @@ namespace IxsaDex.Packages
             }
 
             testStatus[0] = "Done";
-            successCount++;
+            Interlocked.Increment(ref successCount);
         }
 
         protected void checkImportDirectory(string directory)
@@ -109,7 +109,7 @@ namespace IxsaDex.Packages
             {
                 MoneyWorksCOM.MWCOM.export("Name");
                 testStatus[1] = "Success";
-                successCount++;
+                Interlocked.Increment(ref successCount);
             }
             catch (Exception)
             {

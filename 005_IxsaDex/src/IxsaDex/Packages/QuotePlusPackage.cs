@@ -100,7 +100,7 @@ namespace IxsaDex.Packages
 VALUES
 (NULL, '{0}', null, null, 'J',
 '{1}','00:00',null, 'PARTSCHECK','{2}',
-'{1}',{3}, 'I', -{4},'Y');";
+'{1}',{3}, 'I', -({4}),'Y');";
 
             int id = FennoTro.Database.insert(database,
                 query,
