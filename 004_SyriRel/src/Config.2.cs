@@ -15,7 +15,7 @@ namespace SyriRel
         public bool showGUIErrors = false;
 
         // when reading the config use a mutex so the config doesn't get burnt when multi-threaded
-        protected System.Threading.Mutex mutex = null;
+        protected System.Threading.Mutex mutex = new System.Threading.Mutex();
 
         // holds the last configuration, ideally only updated when a config does actually change
         // maps [domain] = <key,value>

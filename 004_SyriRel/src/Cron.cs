@@ -180,7 +180,7 @@ namespace SyriRel
         /// <returns>Cron class instance for which you can test</returns>
         public static Cron parse(string cronString)
         {
-            System.Collections.Generic.List<string> fields = cronString.Split(' ').ToList();
+            System.Collections.Generic.List<string> fields = cronString.Split(new char[] { ' ', '\t' }, System.StringSplitOptions.RemoveEmptyEntries).ToList();
             if (fields.Count == 5)
                 return new Cron(fields[0], fields[1], fields[2], fields[3], fields[4]);
             if (fields.Count == 6)

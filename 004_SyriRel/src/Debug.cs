@@ -562,6 +562,7 @@ namespace SyriRel
                 output.Add(message);
             }
 
+            dataReader.Close();
             conn.Close();
             return output;
         }

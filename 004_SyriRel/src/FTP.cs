@@ -94,8 +94,6 @@ namespace SyriRel
                 checkFileExists         = new FileInfo( localFilename );
                 string compressedFileLength     = checkFileExists.Length.ToString();
 
-                manifest.Add(remoteFilename + "|" + compressedFileLength + "|" + isCompressed + "|" + uncompressedFileLength);
-
                 string url = "ftp://" + this.server + ":" + this.port + "/" + remoteFilename;
                 Debug.writeLine("Connection '" + url + "'", ErrorLevel.Information, ErrorType.Network);
                 FtpWebRequest request = (FtpWebRequest) WebRequest.Create(url);
@@ -139,6 +137,8 @@ namespace SyriRel
 
                 // Close the connections
                 response.Close();
+
+                manifest.Add(remoteFilename + "|" + compressedFileLength + "|" + isCompressed + "|" + uncompressedFileLength);
 
                 // Delete a file that has been compress if it has been successfully compressed
                 if (this.useCompression)

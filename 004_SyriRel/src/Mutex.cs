@@ -145,7 +145,7 @@ namespace SyriRel
                 {
                     string filePath = Config.getFileNameWithoutExtension() + ".mutex";
                     System.IO.StreamWriter outputFile = new System.IO.StreamWriter(
-                        new System.IO.FileStream(filePath, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write));
+                        new System.IO.FileStream(filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write));
                     outputFile.WriteLine("");
                     outputFile.Close();
                 }

@@ -31,6 +31,7 @@ namespace SyriRel
 
                 // send client settings.
                 Dictionary<String, String> update = Config.getDomain("Client");
+                arguments = new Dictionary<String, String>(arguments);
                 foreach (String key in update.Keys) arguments.Add("Client." + key, update[key]);
 
 

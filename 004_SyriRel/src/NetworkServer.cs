@@ -146,6 +146,7 @@ namespace SyriRel
                     context.Response.Close();
                 }
             }
+            httpListener.Close();
         }
 
         /// <summary>
