@@ -57,7 +57,6 @@ namespace Tests
             Assert.Equal(new[] { "Workshop" }, Program.createPackage(MYOBLivePackage.id).pullDepartments(true).Select(department => department.getName()));
             Config.set("MyobLiveLocal", "companyFileIndex", 1);
             Assert.Equal(new[] { "Workshop" }, Program.createPackage(MYOBLiveLocalPackage.id).pullDepartments(true).Select(department => department.getName()));
-            Config.remove("MyobLiveLocal", "companyFileIndex");
 
             Config.set("MyobLiveLocal", "companyFileId", harbour);
             Assert.Equal(new[] { "Workshop" }, Program.createPackage(MYOBLiveLocalPackage.id).pullDepartments(true).Select(department => department.getName()));

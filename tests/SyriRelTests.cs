@@ -307,22 +307,23 @@ namespace Tests
             SyriRel.Mutex first = new SyriRel.Mutex(name);
             Assert.True(first.singleProgramOwnershipCheck(true));
 
-            bool secondOwns = true;
-            Thread second = new Thread(() => secondOwns = new SyriRel.Mutex(name).singleProgramOwnershipCheck(true));
-            second.Start();
-            second.Join();
+            // another owner, on a thread of its own
+            Func<bool> anotherOwns = () =>
+            {
+                bool owns = false;
+                Thread other = new Thread(() => owns = new SyriRel.Mutex(name).singleProgramOwnershipCheck(true));
+                other.Start();
+                other.Join();
+                return owns;
+            };
 
+            Assert.False(anotherOwns());
             string mutexFile = Config.getFileNameWithoutExtension() + ".mutex";
-            Assert.False(secondOwns);
             Assert.True(File.Exists(mutexFile));
             File.Delete(mutexFile);
             first.release();
 
-            bool ownsAfterRelease = false;
-            Thread third = new Thread(() => ownsAfterRelease = new SyriRel.Mutex(name).singleProgramOwnershipCheck(true));
-            third.Start();
-            third.Join();
-            Assert.True(ownsAfterRelease);
+            Assert.True(anotherOwns());
         }
 
         [Fact]
