@@ -456,7 +456,7 @@ namespace SyriRel
             catch (System.Exception e)
             {
                 if (showGUIErrors) MessageBox.Show("Cannot open Config file, General Error check Logs");
-                Debug.writeLine("General Exception has occured ", ErrorLevel.Error, e as System.Exception);
+                Debug.writeLine("General Exception has occured ", ErrorLevel.Error, e);
                 return false;
             }
             finally
@@ -479,7 +479,7 @@ namespace SyriRel
             if (System.IO.File.Exists(configFilename) == false)
             {
                 useParent = true;
-                configFilename = getFileNameWithoutExtension() + SyriRel.Config.extension; ;
+                configFilename = getFileNameWithoutExtension() + SyriRel.Config.extension;
             }
            
             bool ret = read(configFilename);

@@ -83,8 +83,7 @@ namespace SyriRel
 
             Debug.writeLine("Cron Test: " + currentTrigger, ErrorLevel.Information);            
 
-            if (true &&
-                inSet(minutes, dt.Minute) &&
+            if (inSet(minutes, dt.Minute) &&
                 inSet(hours, dt.Hour) &&
                 inSet(dayOfMonth, dt.Day) &&
                 inSet(month, dt.Month) &&

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Windows.Forms.VisualStyles;
 using System.Diagnostics;
 using System.Data;
 using System.Threading;
@@ -19,7 +18,7 @@ namespace SyriRel
         public static bool showErrorType = true;
 
         public static int errorLevel = 14;          // Defines the error levels being logged and viewed, 14 default = 2+4+8
-        public static int debugStream = 4;          // Defines what debug techniques should be used when a debug method is called and it has the correct error level
+        public static int debugStream = (int)DebugStream.EventLog; // Defines what debug techniques should be used when a debug method is called and it has the correct error level
         protected static string memoryLog = "";     // Saves debug messages to memory
         protected static int maxErrorCount = 5;     // The maximum amount of duplicate errors before communicating with the parentLoggingServer is stopped
         [ThreadStatic]
@@ -204,37 +203,37 @@ namespace SyriRel
         {
             string message = generateMessageLine(rawMessage, level, type, ex);
             // Logs a debug statement out to file
-            if ((debugStream & 64) > 0)
+            if ((debugStream & (int)DebugStream.File) > 0)
             {
                 string logPath = Config.path() + Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly().Location)+".log";
                 appendToFile(logPath, message);
             }
 
             // Logs the debug statement to console
-            if ((debugStream & 8) > 0)
+            if ((debugStream & (int)DebugStream.Console) > 0)
             {
                 System.Console.Write(message);
             }
 
             // Make it wait after a console typing
-            if ((debugStream & 16) > 0)
+            if ((debugStream & (int)DebugStream.ConsoleWait) > 0)
             {
                 System.Console.ReadKey();
             }
 
             // Logs the debugstatement to a memory log
-            if ((debugStream & 2) > 0)
+            if ((debugStream & (int)DebugStream.Memory) > 0)
             {
                 memoryLog += message;
             }
 
             // Sends Debug information to Microsoft Windows EventLog
-            if ((debugStream & 4) > 0)
+            if ((debugStream & (int)DebugStream.EventLog) > 0)
             {
                 writeEventLog(message, level);
             }
 
-            if ((debugStream & 32) > 0)
+            if ((debugStream & (int)DebugStream.Internet) > 0)
             {
                 sendToLoggingServer(
                     rawMessage,
@@ -244,7 +243,7 @@ namespace SyriRel
                 );
             }
 
-            if ((debugStream & 1) > 0)
+            if ((debugStream & (int)DebugStream.Database) > 0)
             {
                 try
                 {
@@ -384,9 +383,7 @@ namespace SyriRel
         protected static StackFrame getStackFrame(Exception ex)
         {
             StackTrace stackTrace = new StackTrace(ex, true);
-            StackFrame frame = stackTrace.GetFrame(0);
-            
-            return frame;
+            return stackTrace.GetFrame(0);
         }
 
         protected static string getExceptionFileName(Exception ex)
@@ -492,10 +489,10 @@ namespace SyriRel
             System.Data.IDbCommand cmd = conn.CreateCommand();
             cmd.CommandText = query;
             addParameters(cmd, values);
-            int id = cmd.ExecuteNonQuery();
+            cmd.ExecuteNonQuery();
             cmd.CommandText = "SELECT @@IDENTITY";
             cmd.Parameters.Clear();
-            id = Convert.ToInt32(cmd.ExecuteScalar());
+            int id = Convert.ToInt32(cmd.ExecuteScalar());
             conn.Close();
 
             return id.ToString();

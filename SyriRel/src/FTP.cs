@@ -74,8 +74,8 @@ namespace SyriRel
                 Debug.writeLine("Reading local file '" + localFilename + "'", ErrorLevel.Information, ErrorType.Network);
                 
                 // Retrieve the uncompressed version to use for the manifest
-                FileInfo checkFileExists         = new FileInfo( localFilename );
-                string uncompressedFileLength   = checkFileExists.Length.ToString();
+                FileInfo fileInfo         = new FileInfo( localFilename );
+                string uncompressedFileLength   = fileInfo.Length.ToString();
 
                 // Worlds simplest compression format using filename.extension.gz
                 string isCompressed = "0";
@@ -91,8 +91,8 @@ namespace SyriRel
                 }
 
                 // Make a second request to the post file length
-                checkFileExists         = new FileInfo( localFilename );
-                string compressedFileLength     = checkFileExists.Length.ToString();
+                fileInfo         = new FileInfo( localFilename );
+                string compressedFileLength     = fileInfo.Length.ToString();
 
                 string url = "ftp://" + this.server + ":" + this.port + "/" + remoteFilename;
                 Debug.writeLine("Connection '" + url + "'", ErrorLevel.Information, ErrorType.Network);
@@ -102,11 +102,11 @@ namespace SyriRel
 
                 // Setup the credentials
                 request.Credentials = new NetworkCredential(this.username, this.password);
-                request.ContentLength = checkFileExists.Length;
+                request.ContentLength = fileInfo.Length;
 
                 // Setup the data stream
-                Stream str = request.GetRequestStream();
-                str.WriteTimeout = 3600000; // One hour
+                Stream requestStream = request.GetRequestStream();
+                requestStream.WriteTimeout = 3600000; // One hour
 
 
                 // Open a filestream for the local file
@@ -124,12 +124,12 @@ namespace SyriRel
                     }
 
                     // Write the bytes out
-                    str.Write(bytes, 0, bytes.Length);
+                    requestStream.Write(bytes, 0, bytes.Length);
                 }
 
                 // Close the connections
                 br.Close();
-                str.Close();
+                requestStream.Close();
 
                 // Retrieve the FileResponse stream to get some information about what happened with the file
                 FtpWebResponse response = (FtpWebResponse) request.GetResponse();

@@ -32,15 +32,15 @@ namespace SyriRel
         /// <param name="outputFilename">Filename for compressed output.</param>
         public static void compressFile(string inputFilename, string outputFilename)
         {
-            System.IO.BinaryReader foreignFile = new System.IO.BinaryReader(
+            System.IO.BinaryReader inputFile = new System.IO.BinaryReader(
                 new System.IO.FileStream(inputFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read));
-            System.IO.FileStream nativeFile = new System.IO.FileStream(outputFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            System.IO.FileStream outputFile = new System.IO.FileStream(outputFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
-            System.IO.Compression.GZipStream gzipStream = new System.IO.Compression.GZipStream(nativeFile, System.IO.Compression.CompressionMode.Compress, true);
+            System.IO.Compression.GZipStream gzipStream = new System.IO.Compression.GZipStream(outputFile, System.IO.Compression.CompressionMode.Compress, true);
             // read from input file
             while (true)
             {
-                byte[] buffer = foreignFile.ReadBytes(blockSize);
+                byte[] buffer = inputFile.ReadBytes(blockSize);
                 if (buffer.Length != 0)
                 { // if stuff was read
                     gzipStream.Write(buffer, 0, buffer.Length);
@@ -50,8 +50,8 @@ namespace SyriRel
             }
             gzipStream.Flush();
             gzipStream.Close();
-            nativeFile.Close();
-            foreignFile.Close();
+            outputFile.Close();
+            inputFile.Close();
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace SyriRel
             System.IO.Compression.GZipStream gzipStream = new System.IO.Compression.GZipStream(
                 new System.IO.FileStream(inputFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read),
                     System.IO.Compression.CompressionMode.Decompress);
-            System.IO.FileStream nativeFile = new System.IO.FileStream(outputFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            System.IO.FileStream outputFile = new System.IO.FileStream(outputFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
             byte[] buffer = new byte[blockSize]; // 2K buffer
             
@@ -102,12 +102,12 @@ namespace SyriRel
                 int count = gzipStream.Read(buffer, 0, blockSize);
                 if (count != 0)
                 {
-                    nativeFile.Write(buffer, 0, count);
+                    outputFile.Write(buffer, 0, count);
                     continue;
                 }
                 break;
             }
-            nativeFile.Close();
+            outputFile.Close();
             gzipStream.Close();
         }
     }

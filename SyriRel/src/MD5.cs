@@ -12,14 +12,14 @@ namespace SyriRel
         public static String getMD5Hash(String input)
         {   
             Encoding encoder = new UTF8Encoding();
-            byte[] hash = encoder.GetBytes(input);
+            byte[] bytes = encoder.GetBytes(input);
 
-            return getMD5Hash(hash);
+            return getMD5Hash(bytes);
         }
 
         public static String getMD5Hash(byte[] data)
         {
-            // Generate the MD5 Hashp
+            // Generate the MD5 Hash
             MD5CryptoServiceProvider md5Hasher = new MD5CryptoServiceProvider();
             byte[] hashedData = md5Hasher.ComputeHash(data);
 

@@ -30,9 +30,9 @@ namespace SyriRel
                 webRequest.Timeout = 30000;
 
                 // send client settings.
-                Dictionary<String, String> update = Config.getDomain("Client");
+                Dictionary<String, String> clientSettings = Config.getDomain("Client");
                 arguments = new Dictionary<String, String>(arguments);
-                foreach (String key in update.Keys) arguments.Add("Client." + key, update[key]);
+                foreach (String key in clientSettings.Keys) arguments.Add("Client." + key, clientSettings[key]);
 
 
                 List<String> values = new List<string>();

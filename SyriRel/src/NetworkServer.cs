@@ -79,10 +79,10 @@ namespace SyriRel
 
             if(data.Length==0) return parameters; //no parameters were given
 
-            String[] sectors = data.Split('&');
-            Debug.writeLine("Post Params: " + sectors.Length, ErrorLevel.Information, ErrorType.Network);
+            String[] pairs = data.Split('&');
+            Debug.writeLine("Post Params: " + pairs.Length, ErrorLevel.Information, ErrorType.Network);
             int i = 1;
-            foreach (String pair in sectors)
+            foreach (String pair in pairs)
             {
                 String[] component = pair.Split(new char[] { '=' }, 2);
                 if (component.Length != 2)

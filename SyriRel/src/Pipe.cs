@@ -44,12 +44,12 @@ namespace SyriRel {
                 try
                 {
                     System.IO.StreamReader file = new System.IO.StreamReader(new System.IO.FileStream(communicationFilename, System.IO.FileMode.Open ));
-                    System.String speed = file.ReadToEnd();
+                    System.String content = file.ReadToEnd();
                     file.Close();
                     Debug.writeLine("Successfully read pipe '"+communicationFilename+"'",ErrorLevel.Information,ErrorType.AccessRights);
                     delete();
                     Debug.writeLine("Successfully deleted pipe '" + communicationFilename + "'", ErrorLevel.Information, ErrorType.AccessRights); 
-                    return speed;
+                    return content;
                 }
                 catch (System.Exception e)
                 {

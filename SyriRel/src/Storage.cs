@@ -63,14 +63,14 @@ namespace SyriRel{
         /// <returns>A list of results that the search term will match (eg, c:\searchDirectory\name\)</returns>
         public static List<String> findExact(String directory, String name)
         {
-            List<String> result = recursiveDirectoryScan(directory, true);
-            List<String> newStrList = new List<String>();
+            List<String> directories = recursiveDirectoryScan(directory, true);
+            List<String> matches = new List<String>();
 
             if (name.EndsWith("\\")) name = name.Substring(0, name.Length - 1);
-            foreach (String check in result){
-                if (check.EndsWith("\\" + name, StringComparison.InvariantCultureIgnoreCase) || check.EndsWith("/" + name, StringComparison.InvariantCultureIgnoreCase)) newStrList.Add(check);
+            foreach (String check in directories){
+                if (check.EndsWith("\\" + name, StringComparison.InvariantCultureIgnoreCase) || check.EndsWith("/" + name, StringComparison.InvariantCultureIgnoreCase)) matches.Add(check);
             }
-            return newStrList;
+            return matches;
         }
 
         /// <summary>
@@ -138,9 +138,9 @@ namespace SyriRel{
             {
                 DirectorySecurity dSecurity = Directory.GetAccessControl(path);
                 SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                FileSystemRights Rights = FileSystemRights.FullControl;
+                FileSystemRights rights = FileSystemRights.FullControl;
                 InheritanceFlags iFlags = InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit;
-                dSecurity.AddAccessRule(new FileSystemAccessRule(everyone, Rights, iFlags, PropagationFlags.None, AccessControlType.Allow));
+                dSecurity.AddAccessRule(new FileSystemAccessRule(everyone, rights, iFlags, PropagationFlags.None, AccessControlType.Allow));
                 Directory.SetAccessControl(path, dSecurity);
             }
             catch (System.Exception e)

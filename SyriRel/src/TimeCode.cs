@@ -37,9 +37,9 @@ namespace SyriRel
         {
             if(timers.ContainsKey(name))
             {
-                int ticks = stop(name);
+                int milliseconds = stop(name);
                 timers[name] = DateTime.Now;
-                return ticks;
+                return milliseconds;
             }
             else
             {
@@ -76,9 +76,9 @@ namespace SyriRel
         /// </summary>
         public static int stopReset()
         {
-            int ticks = stop();
+            int milliseconds = stop();
             start();
-            return ticks;
+            return milliseconds;
         }
 
         /// <summary>
@@ -87,9 +87,9 @@ namespace SyriRel
         /// <param name="name">Name of timer.</param>
         public static int stopReset(string name)
         {
-            int ticks = stop(name);
+            int milliseconds = stop(name);
             start(name);
-            return ticks;
+            return milliseconds;
         }
     }
 }
