@@ -71,9 +71,7 @@ namespace DalleVo
             }
             else if (columnType == typeof(Byte[]))
             {
-                Object blob = dataReader.GetValue(i);
-                byte[] data = (byte[])blob;
-                return convertBytes(data);
+                return convertBytes((byte[])dataReader.GetValue(i));
             }
             else
             {
@@ -94,10 +92,8 @@ namespace DalleVo
 
             List<Dictionary<string, string>> output = new List<Dictionary<string, string>>();
 
-            IDbConnection dbcon;
-
             // get a connection
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 // perform the query
@@ -113,9 +109,7 @@ namespace DalleVo
                     // generate the next row
                     for (int i = 0; i < reader.FieldCount; ++i)
                     {
-                        IDataReader localReader = reader;
-                        string value = readValue(localReader, i);
-                        oneRow.Add(reader.GetName(i), value);
+                        oneRow.Add(reader.GetName(i), readValue(reader, i));
                     }
 
                     output.Add(oneRow);
@@ -145,10 +139,8 @@ namespace DalleVo
             // report
             SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.SelectQuery, SyriRel.ErrorType.Database);
 
-            IDbConnection dbcon;
-
             // get a connection
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 // perform the query
@@ -164,9 +156,7 @@ namespace DalleVo
                     // generate the next row
                     for (int i = 0; i < reader.FieldCount; ++i)
                     {
-                        IDataReader localReader = reader;
-                        string value = readValue(localReader, i);
-                        oneRow.Add(reader.GetName(i), value);
+                        oneRow.Add(reader.GetName(i), readValue(reader, i));
                     }
 
                     callback(oneRow, arguments);
@@ -197,10 +187,8 @@ namespace DalleVo
 
             List<Dictionary<string, string>> output = new List<Dictionary<string, string>>();
 
-            IDbConnection dbcon;
-
             // get a connection
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 // perform the query
@@ -216,9 +204,7 @@ namespace DalleVo
                     // generate the next row
                     for (int i = 0; i < reader.FieldCount; ++i)
                     {
-                        IDataReader localReader = reader;
-                        string value = readValue(localReader, i);
-                        oneRow.Add(reader.GetName(i), value);
+                        oneRow.Add(reader.GetName(i), readValue(reader, i));
                     }
 
                     output.Add(oneRow);
@@ -257,9 +243,8 @@ namespace DalleVo
         {
             SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
-            IDbConnection dbcon;
             int result = 0;
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 IDbCommand dbcmd = dbcon.CreateCommand();

@@ -177,7 +177,7 @@ namespace DalleVo
         {
             if (schema != null) return;
 
-            // create a special odbc connection
+            // open an OleDb connection for its schema
             OleDbConnection connection = (OleDbConnection)getConnection();
 
             // https://msdn.microsoft.com/en-us/library/system.data.oledb.oledbconnection.getschema.aspx
@@ -262,7 +262,7 @@ namespace DalleVo
         public override List<String> getTableNames()
         {
             buildSchema();
-            return schema.Keys.ToList<string>();
+            return schema.Keys.ToList();
         }
 
         public override List<DatabaseColumn> getColumns(string tableName)
@@ -282,9 +282,8 @@ namespace DalleVo
         {
             SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
-            IDbConnection dbcon;
             int result = 0;
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 IDbCommand dbcmd = dbcon.CreateCommand();

@@ -100,12 +100,11 @@ namespace DalleVo
         {
             SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
-            IDbConnection dbcon;
             int result = 0;
 
 
             IDbTransaction transaction = null;
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
 
             try
             {

@@ -97,9 +97,8 @@ namespace DalleVo
         {
             SyriRel.Debug.writeLine(query, SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database);
 
-            IDbConnection dbcon;
             int result = 0;
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 IDbCommand dbcmd = dbcon.CreateCommand();

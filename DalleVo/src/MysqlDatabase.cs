@@ -165,20 +165,18 @@ namespace DalleVo
         {
             SyriRel.Debug.writeLine("Running Insert query '" + query + "' ", SyriRel.ErrorLevel.Information, SyriRel.ErrorType.Database) ;
 
-            IDbConnection dbcon;
             int result = 0;
-            dbcon = getConnection();
+            IDbConnection dbcon = getConnection();
             try
             {
                 // create the command
-                IDbCommand dbcmd = dbcon.CreateCommand();
-                MySqlCommand command = (MySqlCommand)dbcmd;
+                MySqlCommand command = (MySqlCommand)dbcon.CreateCommand();
 
                 // add the query text.
-                dbcmd.CommandText = query;
+                command.CommandText = query;
 
                 // execute
-                result = dbcmd.ExecuteNonQuery();
+                result = command.ExecuteNonQuery();
 
                 // an insert returns the new row's id, the others the rows they changed
                 if (isInsert) result = (int)command.LastInsertedId;
