@@ -132,7 +132,7 @@ namespace Tests
         [Fact]
         public void ServiceRunnerRunsItsActionsRebuildsThemWhenItsCnfChangesPatchesAndStopsOnKill()
         {
-            string folder = copyOf(built("003_FennoTro/ServiceRunner"));
+            string folder = copyOf(built("FennoTro/ServiceRunner"));
             string pipe = Path.Combine(folder, "runner.pipe");
             File.WriteAllText(Path.Combine(folder, "ServiceRunner.cnf"), "Application.program1=Heartbeat\nHeartbeat.exec=heartbeat.sh\nHeartbeat.everyNSeconds=1\n");
             writeScript(Path.Combine(folder, "ConfigPatcher.exe"), "touch patched\n");
@@ -156,7 +156,7 @@ namespace Tests
         [Fact]
         public void ServiceRunnerStopsItsKeptProgramBeforeRebuildingItsActionsAndEndsItOnKill()
         {
-            string folder = copyOf(built("003_FennoTro/ServiceRunner"));
+            string folder = copyOf(built("FennoTro/ServiceRunner"));
             string pipe = Path.Combine(folder, "runner.pipe");
             string cnf = Path.Combine(folder, "ServiceRunner.cnf");
             // the kept program notes its start and end
@@ -187,7 +187,7 @@ namespace Tests
         public void ServiceRunnerWithoutAPipeStartsAndStopsByTheConsoleKeys()
         {
             ProcessStartInfo start = new ProcessStartInfo("script", "-qfec \"mono ServiceRunner.exe\" /dev/null");
-            start.WorkingDirectory = copyOf(built("003_FennoTro/ServiceRunner"));
+            start.WorkingDirectory = copyOf(built("FennoTro/ServiceRunner"));
             start.UseShellExecute = false;
             start.RedirectStandardInput = true;
             start.RedirectStandardOutput = true;
@@ -243,7 +243,7 @@ namespace Tests
             }
         }
 
-        class WatchedKeepAlive : KeepAliveAcction
+        class WatchedKeepAlive : KeepAliveAction
         {
             public WatchedKeepAlive() : base("keepalive.sh", "") { }
 

@@ -175,7 +175,7 @@ namespace FennoTro
                 else if (Config.has(programDomain, "keepRunning"))
                 {
                     Debug.writeLine("Keep Running", ErrorLevel.Notice);
-                    actions.Add(new KeepAliveAcction(exec, args));
+                    actions.Add(new KeepAliveAction(exec, args));
                 }
             }
             return true;

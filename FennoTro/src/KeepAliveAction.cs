@@ -9,11 +9,11 @@ namespace FennoTro
    *   all we have to do is override the stop function
    * to clean it up.
    */
-  public class KeepAliveAcction : EveryNSecondsAction
+  public class KeepAliveAction : EveryNSecondsAction
   {
     protected Pipe pipe;
 
-    public KeepAliveAcction(string executable, string arguments)
+    public KeepAliveAction(string executable, string arguments)
       : base(executable, arguments, 10)
     {
       FileInfo fi = new FileInfo(executable);
