@@ -90,12 +90,12 @@ namespace FennoTro
         //A System.Security.SecureString that contains the clear text password of the user account under which the process is to be started.
         string password = Config.get("Application", "password", "");
         Debug.writeLine(" -- Password '********'");
-        SecureString sstr = new SecureString();
+        SecureString securePassword = new SecureString();
         foreach (char c in password)
         {
-          sstr.AppendChar(c);
+          securePassword.AppendChar(c);
         }
-        info.Password = sstr;
+        info.Password = securePassword;
       }
       
       //Start It Up With Informaiton

@@ -87,10 +87,10 @@ namespace FennoTro
         if (redirectToNetwork)
         {
           //we have to do a bunch of stuff now
-          string json1 = makeNetworkDatabaseCall(name, "select", query);
+          string json = makeNetworkDatabaseCall(name, "select", query);
 
           //{[{},{},{}]}
-          return JSON.decode<List<Dictionary<string, string>>>(json1);
+          return JSON.decode<List<Dictionary<string, string>>>(json);
         }
         else
         {

@@ -140,14 +140,13 @@ namespace FennoTro
     {
       Debug.writeLine("Starting to convert data.");
       List<string> tableNames = from.getTableNames();
-      SelectIncrementalBatchCallBack f = processRow;
 
       foreach(string tableName in tableNames)
       {
         Debug.writeLine("Processing Table '" + tableName + "'");
         string sql = "select * from `" + tableName + "`;";
         //Select it all
-        from.selectIncremental(sql, 1000, f, tableName);
+        from.selectIncremental(sql, 1000, processRow, tableName);
       }
 
 

@@ -41,34 +41,31 @@ namespace FennoTro
       //Resize
       double scalingFactor;
       if (image.Width > image.Height)
-        scalingFactor = (double)image.Width / (double)maxImageSize;
+        scalingFactor = (double)image.Width / maxImageSize;
       else
-        scalingFactor = (double)image.Height / (double)maxImageSize;
+        scalingFactor = (double)image.Height / maxImageSize;
 
       //Compressed Size
-      Size cSize = new Size((int)(image.Width / scalingFactor), (int)(image.Height / scalingFactor));
+      Size compressedSize = new Size((int)(image.Width / scalingFactor), (int)(image.Height / scalingFactor));
 
-      Debug.writeLine("Compressed Image Dimentions: " + cSize.Width + " x " + cSize.Height, ErrorLevel.Information);
+      Debug.writeLine("Compressed Image Dimentions: " + compressedSize.Width + " x " + compressedSize.Height, ErrorLevel.Information);
 
       //Resize
-      Image iResized = new Bitmap(image, cSize);
-      
-      return iResized;
+      return new Bitmap(image, compressedSize);
 
     }
 
     public static string compressImageToString(string filename)
     {
-      FileInfo fi = new FileInfo(filename);
-      return compressImageToString(fi);
+      return compressImageToString(new FileInfo(filename));
     }
 
     public static string compressImageToString(FileInfo fileInfo)
     {
 
-      Image i = compressImageToImage(fileInfo);
-      string b64EncodedImage = stringEncodeImage(i);
-      i.Dispose();
+      Image image = compressImageToImage(fileInfo);
+      string b64EncodedImage = stringEncodeImage(image);
+      image.Dispose();
       return b64EncodedImage;
     }
     
@@ -86,11 +83,11 @@ namespace FennoTro
 
       Debug.writeLine("Umcompressed Image File Size: " + fileInfo.Length/1024 + "KByte", ErrorLevel.Information);
       
-      Image iResized = resizeImage(image);
-      if (iResized != image)
+      Image resized = resizeImage(image);
+      if (resized != image)
         image.Dispose();
       
-      return iResized;
+      return resized;
     }
 
     /**
@@ -106,16 +103,13 @@ namespace FennoTro
       //Save image to stream, with encoder parms and quality
       ImageCodecInfo codec = getEncoderInfo("image/jpeg");
       MemoryStream ms = new MemoryStream();
-      long length1 = ms.Position;
+      long startPosition = ms.Position;
       image.Save(ms, codec, encoderParams);
-      long length2 = ms.Position;
-      Debug.writeLine("Compressed Image File Size: " + (length2-length1)/1024 + "KByte", ErrorLevel.Information);
+      long endPosition = ms.Position;
+      Debug.writeLine("Compressed Image File Size: " + (endPosition-startPosition)/1024 + "KByte", ErrorLevel.Information);
 
       //Convert stream to string
-      byte[] data = ms.ToArray();
-      String returnString = Convert.ToBase64String(data);
-
-      return returnString;
+      return Convert.ToBase64String(ms.ToArray());
     }
 
     public static Image compressImageToImage(FileInfo fileInfo)

@@ -87,7 +87,6 @@ namespace FennoTro
             
             startInfo.Arguments = "\"" + pipeFilepath + "\"";
             
-            String runnerPath = Assembly.GetExecutingAssembly().Location;
             startInfo.WorkingDirectory = versionDirectoryPath;
             Debug.writeLine(" -- Working Directory '" + versionDirectoryPath + "'", ErrorLevel.Information);
             

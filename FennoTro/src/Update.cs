@@ -45,8 +45,7 @@ namespace FennoTro
     //Check to make sure patch data is there
     protected void checkDirectory()
     {
-      DirectoryInfo di;
-      di = new DirectoryInfo(Config.path() + Config.get("Application", "versionDirectory", versionDirectory));
+      DirectoryInfo di = new DirectoryInfo(Config.path() + Config.get("Application", "versionDirectory", versionDirectory));
       if (!di.Exists)
       {
         Debug.writeLine("Runner Directory doesnt exist creating '" + di.FullName + "'", ErrorLevel.Error);
@@ -57,8 +56,7 @@ namespace FennoTro
     //Check to make sure patch data is there
     protected void checkTempDirectory()
     {
-      DirectoryInfo di;
-      di = new DirectoryInfo(Config.path() + Config.get("Application", "versionTempDirectory", tempDirectory));
+      DirectoryInfo di = new DirectoryInfo(Config.path() + Config.get("Application", "versionTempDirectory", tempDirectory));
       if (!di.Exists)
       {
         Debug.writeLine("Runner Temp Directory doesnt exist creating '" + di.FullName + "'", ErrorLevel.Warning);
@@ -79,9 +77,9 @@ namespace FennoTro
       {
         Debug.writeLine("Runner Directory version file doesnt exist creating '" + fi.FullName + "' with default '0' version.", ErrorLevel.Error);
 
-        StreamWriter sr = new StreamWriter(new FileStream(file, FileMode.Create));
-        sr.WriteLine("0");
-        sr.Close();
+        StreamWriter sw = new StreamWriter(new FileStream(file, FileMode.Create));
+        sw.WriteLine("0");
+        sw.Close();
       }
     }
 
@@ -122,8 +120,6 @@ namespace FennoTro
       if (!Config.has("Application", "updateUrl"))
         return 0.0;
 
-      string responseString = "";
-
       //Get current version
       double version = getVersion();
 
@@ -132,7 +128,7 @@ namespace FennoTro
       parameters.Add("currentVersion", version.ToString());
 
 
-      responseString = Network.post(Config.get("Application", "updateUrl", ""), parameters);
+      string responseString = Network.post(Config.get("Application", "updateUrl", ""), parameters);
 
       double ret = -1;
 
@@ -153,11 +149,11 @@ namespace FennoTro
     protected byte[] uncompressGZ(byte[] data)
     {
 
-      byte[] data2 = { 31, 139, 8, 0, 0, 0, 0, 0 };
+      byte[] gzipHeader = { 31, 139, 8, 0, 0, 0, 0, 0 };
 
       //We need to manufacture a gz header
       MemoryStream stream = new MemoryStream();
-      stream.Write(data2, 0, 8);
+      stream.Write(gzipHeader, 0, gzipHeader.Length);
       stream.Write(data, 0, data.Length);
       stream.Seek(0, System.IO.SeekOrigin.Begin);
 
@@ -166,7 +162,7 @@ namespace FennoTro
 
       byte[] buffer = new byte[1024];
       int len;
-      while ((len = zip.Read(buffer, 0, 1024)) > 0)
+      while ((len = zip.Read(buffer, 0, buffer.Length)) > 0)
       {
         for (int i = 0; i < len; i++)
           uncompressed.Add(buffer[i]);
@@ -213,11 +209,11 @@ namespace FennoTro
       string responseString = Network.post(Config.get("Application", "updateUrl", ""), parameters);
 
       //Decode B64
-      byte[] data1 = Convert.FromBase64String(responseString);
+      byte[] compressed = Convert.FromBase64String(responseString);
 
-      byte[] data2 = uncompressGZ(data1);
+      byte[] data = uncompressGZ(compressed);
 
-      tempFileMD5 = SyriRel.MD5.getMD5Hash(data2);
+      tempFileMD5 = SyriRel.MD5.getMD5Hash(data);
 
       //compare MD5
       if (md5 != tempFileMD5)
@@ -231,9 +227,9 @@ namespace FennoTro
       {
         checkTempDirectory();
         fi.Directory.Create();
-        BinaryWriter sr = new BinaryWriter(new FileStream(filePath, FileMode.Create));
-        sr.Write(data2);
-        sr.Close();
+        BinaryWriter writer = new BinaryWriter(new FileStream(filePath, FileMode.Create));
+        writer.Write(data);
+        writer.Close();
       }
       catch (Exception e)
       {
