@@ -48,7 +48,7 @@ namespace Tests
         // an AutoUpdater laid out as built, with its update server serving a release of this version
         static string autoUpdaterWithRelease(string version, int port, out Process standIn)
         {
-            string folder = copyOf(built("001_AutoUpdater"));
+            string folder = copyOf(built("AutoUpdater"));
             string release = copyOf(Path.Combine(folder, "programs"));
             // the release ships .cnf files of its own, which the update must not take
             foreach (string cnf in Directory.GetFiles(release, "*.cnf")) File.AppendAllText(cnf, "Application.program2=Released\n");

@@ -57,7 +57,7 @@ namespace AutoUpdater
         public class Update
         {
             /// <summary>
-            /// Declared as a string although annotated as an Integer, so it must hold digits only;
+            /// Declared as a string although annotated as a Number, so it must hold digits only;
             /// 3600000 ms is one hour.
             /// </summary>
             [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.Number, 3600000, "Sleep Time", "The time to wait between update cycle attempts in milliseconds i.e. 1000 milliseconds in a second")]
