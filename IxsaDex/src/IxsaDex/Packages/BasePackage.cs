@@ -71,12 +71,11 @@ namespace IxsaDex.Packages
         public string getInvoiceDescription(Invoice invoice)
         {
             string description = invoice["lineDescn"];
-            string custDesc=Config.get("Application","customInvoiceDescription","");
-            if (custDesc != "")
+            string customDescription=Config.get("Application","customInvoiceDescription","");
+            if (customDescription != "")
             {
-                string RegexPattern = @"{\S+?}";
-                Regex r = new Regex(RegexPattern, RegexOptions.IgnoreCase);
-                MatchCollection matches = r.Matches(custDesc);
+                Regex markerRegex = new Regex(@"{\S+?}", RegexOptions.IgnoreCase);
+                MatchCollection matches = markerRegex.Matches(customDescription);
                 foreach (Match match in matches)
                 {
                     string marker = match.Value.Replace("{", "").Replace("}", "");
@@ -84,14 +83,14 @@ namespace IxsaDex.Packages
                     try
                     {                        
                         replace = invoice[marker];
-                        custDesc = custDesc.Replace(match.Value, replace);
+                        customDescription = customDescription.Replace(match.Value, replace);
                     }
                     catch (Exception ex)
                     {
                         Debug.writeLine("Couldnt find marker invoice.'" + marker + "' for customInvoiceDescription", ErrorLevel.Warning, ErrorType.Unknown, ex);
                     }
                 }
-                description = custDesc;
+                description = customDescription;
             }
 			return description;
         }

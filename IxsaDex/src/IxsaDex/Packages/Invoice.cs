@@ -1,5 +1,7 @@
 using System;
-using System.Collections.Generic;using System.Linq;using System.Text;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using SyriRel;
 using FennoTro;
 
@@ -31,11 +33,11 @@ namespace IxsaDex.Packages
 
         protected string coaCode = null;
 
-        public string this[string value]
+        public string this[string key]
         {
             get
             {
-                switch (value)
+                switch (key)
                 {
                     case "purchaserOrderID": return getPurchaserOrderID();
                     case "purchaserQuoteNr": return getPurchaserQuoteNr();
@@ -48,7 +50,7 @@ namespace IxsaDex.Packages
                     case "invoiceItemCount": return getInvoiceItemCount();
                     case "purchaseOrderItemIDList": return getPurchaseOrderItemIDList();
                     case "glAccountCode": return getGLAccountCode();
-                    default: return data[value];
+                    default: return data[key];
                 }
             }
         }
@@ -220,7 +222,7 @@ namespace IxsaDex.Packages
 
         public List<InvoiceLine> getLines()
         {
-            string[] d = { "||" };
+            string[] lineSeparator = { "||" };
             if (invoiceLines != null)
                 return invoiceLines;
             else
@@ -230,7 +232,7 @@ namespace IxsaDex.Packages
                 string data = this.data["lineItemData"];
                 Debug.writeLine("Original Line Data: '" + data + "'", ErrorLevel.Notice);
 
-                string[] lineData = data.Split(d, StringSplitOptions.RemoveEmptyEntries);
+                string[] lineData = data.Split(lineSeparator, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (string line in lineData)
                 {

@@ -1,5 +1,8 @@
 using System;
-using System.Collections.Generic;using System.Linq;using System.Text;using SyriRel;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using SyriRel;
 using FennoTro;
 
 namespace IxsaDex.Packages
@@ -14,19 +17,19 @@ namespace IxsaDex.Packages
             Debug.writeLine("InvoiceLine Data: '"+ data + "'", ErrorLevel.Notice);
 
 
-            string[] delim = { "^^" };
-            string[] lineData = data.Split(delim, StringSplitOptions.RemoveEmptyEntries);
+            string[] fieldSeparator = { "^^" };
+            string[] lineData = data.Split(fieldSeparator, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string line in lineData)
             {
-                string[] cData = line.Split(new char[] { '=' }, 2);
-                values.Add(cData[0], cData.Length > 1 ? cData[1] : "");
+                string[] field = line.Split(new char[] { '=' }, 2);
+                values.Add(field[0], field.Length > 1 ? field[1] : "");
             }
         }
 
-        public string this[string value]
+        public string this[string key]
         {
-            get { return values[value]; }
+            get { return values[key]; }
         }
 
         public string getDescription() { return values["descn"]; }

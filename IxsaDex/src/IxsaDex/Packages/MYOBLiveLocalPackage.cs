@@ -95,20 +95,20 @@ namespace IxsaDex.Packages
             string filter = string.Format("$top={1}", 0, 1);
             // The format string uses only index 1, so the filter is "$top=1". This call is made
             // only to read Count.
-            PagedCollection<TaxCode> companyFiles = apiService.GetRange(apiCompanyFile,     filter, apiCredentials: this.apiCompanyFileCredentials);
+            PagedCollection<TaxCode> collection = apiService.GetRange(apiCompanyFile,     filter, apiCredentials: this.apiCompanyFileCredentials);
 
             //now loop get all values
             int pageSize = 400;
             // Gives the number of pages rounded up: for example, 950 codes / 400 = 2.375, which
             // becomes 3 pages starting at 0, 400 and 800. A count of 0 gives no pages and an empty
             // map.
-            int times = (int)Math.Ceiling((float)companyFiles.Count.Value / pageSize);
-            for (int i = 0; i < times; i++)
+            int pages = (int)Math.Ceiling((float)collection.Count.Value / pageSize);
+            for (int i = 0; i < pages; i++)
             {
                 filter = string.Format("$skip={0}&$top={1}", i * pageSize, pageSize);
 
-                companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
-                foreach (var taxcode in companyFiles.Items)
+                collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+                foreach (var taxcode in collection.Items)
                 {
                     // Dictionary.Add throws on a repeated key. A duplicate code would therefore
                     // escape the constructor.
@@ -133,25 +133,25 @@ namespace IxsaDex.Packages
 
             //Fetch a single item to get the total count
             string filter = string.Format("$top={1}", 0, 1);
-            PagedCollection<MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Category> companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+            PagedCollection<MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Category> collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
             // With no usable count the page math can't run, so the map stays empty.
-            if (companyFiles == null || !companyFiles.Count.HasValue)
+            if (collection == null || !collection.Count.HasValue)
             {
                 return;
             }
 
             //now loop get all values
             int pageSize = 400;
-            int times = (int)Math.Ceiling((float)companyFiles.Count.Value / pageSize);
-            for (int i = 0; i < times; i++)
+            int pages = (int)Math.Ceiling((float)collection.Count.Value / pageSize);
+            for (int i = 0; i < pages; i++)
             {
                 filter = string.Format("$skip={0}&$top={1}&$filter=IsActive eq true&$orderby=Name asc", i * pageSize, pageSize);
 
-                companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
-                foreach (var taxcode in companyFiles.Items)
+                collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+                foreach (var category in collection.Items)
                 {
                     // Keyed by Name, so two active categories with the same name make Add throw.
-                    categories.Add(taxcode.Name, taxcode.UID);
+                    categories.Add(category.Name, category.UID);
                 }
             }
         }
@@ -210,16 +210,16 @@ namespace IxsaDex.Packages
             newbill.BalanceDueAmount = 0;
             newbill.BillDeliveryStatus = DocumentAction.Nothing;
             newbill.BillType = BillType.Service;
-            CategoryLink cat = null;
+            CategoryLink categoryLink = null;
             // An empty setting leaves the bill without a category. Any other value must match an
             // active category name exactly, or the lookup below throws.
             String category = Config.get("MyobLiveLocal", "category", "");
             if (category != "")
             {
-                cat = new CategoryLink();
-                cat.UID = categories[category];
+                categoryLink = new CategoryLink();
+                categoryLink.UID = categories[category];
             }
-            newbill.Category = cat;
+            newbill.Category = categoryLink;
             newbill.Comment = "TEST";
             // Uses the invoice's indexer. DateTime.Parse follows the current culture and throws if
             // the text is not a date.
@@ -232,14 +232,14 @@ namespace IxsaDex.Packages
             newbill.IsTaxInclusive = true;
             newbill.JournalMemo = ""; //Not in our XML
             newbill.Lines = lineitems.ToArray();
-            String invoiceNo = invoice.getPurchaserOrderNr();
+            String billNumber = invoice.getPurchaserOrderNr();
             // Longer numbers are cut to their first 8 characters; for example, "PO12345678"
             // becomes "PO123456".
-            if (invoiceNo.Length > 8)
+            if (billNumber.Length > 8)
             {
-                invoiceNo = invoiceNo.Substring(0, 8);
+                billNumber = billNumber.Substring(0, 8);
             }
-            newbill.Number = invoiceNo;
+            newbill.Number = billNumber;
             newbill.Order = null; //Not in our XML
             newbill.PromisedDate = null;  //Not in our XML
             newbill.RowVersion = ""; //Not in our XML
@@ -269,10 +269,10 @@ namespace IxsaDex.Packages
             try
             {
                 // Insert the bill record into the database
-                MiscellaneousBillService customerService = new MiscellaneousBillService(this.apiConfig);
+                MiscellaneousBillService billService = new MiscellaneousBillService(this.apiConfig);
                 // Errors from the server, including validation errors, propagate to the caller, so
                 // the final return is reached only after a successful insert.
-                String result = customerService.Insert(apiCompanyFile, newbill, this.apiCompanyFileCredentials);
+                billService.Insert(apiCompanyFile, newbill, this.apiCompanyFileCredentials);
             }
             catch (ApiValidationException apie)
             {
@@ -357,22 +357,22 @@ namespace IxsaDex.Packages
             // Only fetch 1 item.  We will take the count and then reset the
             // filter to the true count.
             string filter = string.Format("$top={1}", 0, 1);
-            PagedCollection<Supplier> companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+            PagedCollection<Supplier> collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
 
             //now loop get all values
             int pageSize = 400;
             // The count comes from the unfiltered one-record request, so the page count covers all
             // suppliers while each page asks only for active ones.
-            int times = (int)Math.Ceiling((float)companyFiles.Count.Value / pageSize);
-            for (int i = 0; i < times; i++)
+            int pages = (int)Math.Ceiling((float)collection.Count.Value / pageSize);
+            for (int i = 0; i < pages; i++)
             {
                 filter = string.Format("$skip={0}&$top={1}&$filter=IsActive eq true&$orderby=CompanyName asc",
                                         i * pageSize, pageSize);
                 
-                companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+                collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
 
                 //Step through the suppliers returned.
-                foreach (var supplier in companyFiles.Items)
+                foreach (var supplier in collection.Items)
                 {
                     //Create our Company
                     String name = supplier.CompanyName;
@@ -419,20 +419,20 @@ namespace IxsaDex.Packages
             // Only fetch 1 item.  We will take the count and then reset the
             // filter to the true count.
             string filter = string.Format("$top={1}", 0, 1);
-            PagedCollection<MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Account> companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+            PagedCollection<MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Account> collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
 
             //now loop get all values
             int pageSize = 400;
-            int times = (int)Math.Ceiling((float)companyFiles.Count.Value / pageSize);
-            for (int i = 0; i < times; i++)
+            int pages = (int)Math.Ceiling((float)collection.Count.Value / pageSize);
+            for (int i = 0; i < pages; i++)
             {
                 filter = string.Format("$skip={0}&$top={1}&$filter=IsActive eq true&$orderby=Name asc",
                                         i * pageSize, pageSize);
                 
-                companyFiles = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
+                collection = apiService.GetRange(apiCompanyFile, filter, apiCredentials: this.apiCompanyFileCredentials);
 
                 //Step through the accounts returned.
-                foreach (var account in companyFiles.Items)
+                foreach (var account in collection.Items)
                 {
                     String id = account.UID.ToString();
                     String name = account.Name;

@@ -75,7 +75,7 @@ namespace IxsaDex.Packages {
             int perPage = 400;
             // For example, 950 codes give 950/400 = 2.375, rounded up to 3 pages, fetched with
             // $skip of 0, 400 and 800.
-            int pages = (int)Math.Ceiling((float)collection.Count / (float)perPage);
+            int pages = (int)Math.Ceiling((float)collection.Count / perPage);
             for (int page = 0; page < pages; page++) {
                 filter = string.Format("$skip={0}&$top={1}", page * perPage, perPage);
                 collection = service.GetRange(companyFile, filter, apiCompanyFileCredentials);
@@ -98,7 +98,7 @@ namespace IxsaDex.Packages {
             // The count comes from the unfiltered query while the pages ask only for active
             // categories, so the last pages can hold fewer items or none. The inner loop copes
             // because it walks Items.Length.
-            int pages = (int)Math.Ceiling((float)collection.Count / (float)perPage);
+            int pages = (int)Math.Ceiling((float)collection.Count / perPage);
             for (int page = 0; page < pages; page++) {
                 filter = string.Format("$skip={0}&$top={1}&$filter=IsActive eq true&$orderby=Name asc", page * perPage, perPage);
                 collection = service.GetRange(companyFile, filter, apiCompanyFileCredentials);
@@ -211,7 +211,7 @@ namespace IxsaDex.Packages {
             // unchanged.
             try {
                 MiscellaneousBillService miscBillService = new MiscellaneousBillService(apiConfig, null, apiKeystore);
-                string uri = miscBillService.Insert(companyFile, miscBill, apiCompanyFileCredentials);
+                miscBillService.Insert(companyFile, miscBill, apiCompanyFileCredentials);
             } catch (ApiValidationException e) {
                 throw e;
             }
@@ -269,7 +269,7 @@ namespace IxsaDex.Packages {
 			string filter = string.Format("$top={1}", 0, 1);
 			PagedCollection<Supplier> collection = supplierService.GetRange(companyFile, filter, apiCompanyFileCredentials);
 			int perPage = 400;
-            int pages = (int)Math.Ceiling((float)collection.Count / (float)perPage);
+            int pages = (int)Math.Ceiling((float)collection.Count / perPage);
 			for (int page = 0; page < pages; page++) {
 				filter = string.Format("$skip={0}&$top={1}&$filter=IsActive eq true&$orderby=CompanyName asc", page * perPage, perPage);
 				collection = supplierService.GetRange(companyFile, filter, apiCompanyFileCredentials);
@@ -308,7 +308,7 @@ namespace IxsaDex.Packages {
 			string filter = string.Format("$top={1}", 0, 1);
 			PagedCollection<MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Account> collection = service.GetRange(companyFile, filter, apiCompanyFileCredentials);
 			int perPage = 400;
-			int pages = (int)Math.Ceiling((float)collection.Count / (float)perPage);
+			int pages = (int)Math.Ceiling((float)collection.Count / perPage);
 			for (int page = 0; page < pages; page++) {
 				filter = string.Format("$skip={0}&$top={1}&$filter=IsActive eq true&$orderby=Name asc", page * perPage, perPage);
 				collection = service.GetRange(companyFile, filter, apiCompanyFileCredentials);

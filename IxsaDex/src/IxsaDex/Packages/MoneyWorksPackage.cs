@@ -191,7 +191,7 @@ namespace IxsaDex.Packages
             string invoiceNumber,
             string quoteNumber,
             string invoiceDate,
-            string InvoiceValue,
+            string invoiceValue,
             string description)
         {
             return string.Format(
@@ -199,7 +199,7 @@ namespace IxsaDex.Packages
                     invoiceNumber.PadRight(10, ' '),
                     quoteNumber.PadRight(10, ' '),
                     invoiceDate.PadRight(12, ' '),
-                    InvoiceValue.PadRight(10, ' '),
+                    invoiceValue.PadRight(10, ' '),
                     description.PadRight(50, ' '));
         }
 
@@ -324,10 +324,6 @@ namespace IxsaDex.Packages
                 invoice["customerType"] + "\t" +
                 invoice["supplierType"] + "\t" +
                 invoice.getTax() + "\t";
-
-            string importFile = Path.GetDirectoryName(
-                Assembly.GetEntryAssembly().Location) +
-                Path.DirectorySeparatorChar + "PCSupplierInvoice.impo";
 
             FileStream scriptFile = new FileStream("temp.txt", FileMode.Create);
             StreamWriter scriptWriter = new StreamWriter(scriptFile);

@@ -71,9 +71,9 @@ namespace IxsaDex.Packages
                 database,
                 "UPDATE \"SYS_OPT\" set \"INTEGER\" = \"INTEGER\" + 1 where \"OPTION\" = 'LastSysTrans#';");
 
-            string sessTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
-            Debug.writeLine("Created new CoaTran SysTrans Id '" + sessTransId + "'", ErrorLevel.Information);
-            return sessTransId;
+            string sysTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
+            Debug.writeLine("Created new CoaTran SysTrans Id '" + sysTransId + "'", ErrorLevel.Information);
+            return sysTransId;
         }
 
         protected string getCoaTransTwoSysTrans()
@@ -86,9 +86,9 @@ namespace IxsaDex.Packages
                 database,
                 "UPDATE \"SYS_OPT\" set \"INTEGER\" = \"INTEGER\" + 1 where \"OPTION\" = 'LastCoaSysTrans';");
 
-            string sessTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
-            Debug.writeLine("Created new CoaTran2 SysTrans Id '" + sessTransId + "'", ErrorLevel.Information);
-            return sessTransId;
+            string sysTransId = (int.Parse(data[0]["INTEGER"]) + 1).ToString();
+            Debug.writeLine("Created new CoaTran2 SysTrans Id '" + sysTransId + "'", ErrorLevel.Information);
+            return sysTransId;
         }
 
         protected string writeSession(Invoice invoice, string sessionId)
@@ -426,7 +426,6 @@ VALUES
             double invoiceValue = 0;
             foreach (InvoiceLine line in invoice.getLines())
             {
-                Dictionary<string, string> data = line.getQuotePlusDetailLine();
                 double value = double.Parse(calculateExtendedCost(line));
                 invoiceValue += value;
             }
