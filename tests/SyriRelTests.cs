@@ -30,6 +30,9 @@ namespace Tests
             Assert.True(Config.get("Shop", "open", false));
             Assert.Equal(9, Config.get("Shop", "hours", 0));
             Assert.False(Config.read(filename));
+            Assert.False(Config.read(filename + ".missing"));
+            Assert.True(Config.read(filename));
+            Assert.Equal("Corner Store", Config.get("Shop", "name", ""));
         }
 
         [Fact]

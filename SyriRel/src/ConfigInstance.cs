@@ -431,6 +431,7 @@ namespace SyriRel
                 lines = new List<ConfigLine>();
                 oldConfig = config;
                 config = null;
+                md5 = "";
 
                 System.IO.StreamReader file = new System.IO.StreamReader(new System.IO.FileStream(configFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read));//configFile
                 Debug.writeLine("Reading Config File " + configFilename);
